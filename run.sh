@@ -44,6 +44,7 @@ start() {
     dotnet "$top"/stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll $tdsport 127.0.0.1 $pgport \
         > "$run/tds.log" 2>&1 & echo $! >> "$run/pids"
     (cd "$run/crm" && exec dotnet "$top"/stubs/CrmStandIn/bin/Debug/net10.0/CrmStandIn.dll $crmport \
+        --users crmuser:crm123 --versions 2.1 \
         > "$run/crm.log" 2>&1) & echo $! >> "$run/pids"
     MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$top/WebOrder" /socket=tcp:127.0.0.1:$fcgiport \
         /logfile="$run/fastcgi.log" /loglevels=Standard > "$run/fastcgi.out" 2>&1 & echo $! >> "$run/pids"

@@ -175,7 +175,7 @@ public class AutoCompleteService : System.Web.Services.WebService
                 conn.Open ();
                 var reader = cmd.ExecuteReader ();
                 while (reader.Read ()) {
-                    country.Add (reader.GetString (0));
+                    country.Add (reader.GetValue (0).ToString ());
                 }
             }
         }
@@ -758,7 +758,7 @@ public class AutoCompleteService : System.Web.Services.WebService
             } else if (pageCommonVariable.orderStatus == WebCommon.orderStatusLevel.failed) {
                 orderstatus = "failed";
             }
-            string ordern = int.Parse (WebCommon.WOOrderSplitForMaximumNoOfItems_48) > 0 ? pageCommonVariable.splitorderno.TrimEnd (',') : pageCommonVariable.OrderNo.ToString ();
+            string ordern = int.Parse (maxtoporderallowed) > 0 ? pageCommonVariable.splitorderno.TrimEnd (',') : pageCommonVariable.OrderNo.ToString ();
             string orderinfo = "Your Order Number is " + ordern;
             string mainerrormessage = plc.orderProcessException == null ? "" : plc.orderProcessException.Message;
             orderresult [0] = (orderstatus.ToLower ().Equals ("success")) ? orderinfo : mainerrormessage;

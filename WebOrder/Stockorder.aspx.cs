@@ -235,7 +235,7 @@ public partial class Stockorder : System.Web.UI.Page
             {
 
                 string id = lnkdelete.CommandArgument;
-                DataTable dt = (DataTable)Session[sessiontable];
+                DataTable dt = CookiesLoad();
                 DataRow[] row = dt.Select("Product_Code=" + id);
                 if (row.Length > 0)
                 {
@@ -574,7 +574,7 @@ public partial class Stockorder : System.Web.UI.Page
             object dt = orderitems;
             object utype = Session["uType"];
             object CompId = Session["UserID"];
-            new WebPlaceOrder().CookiesSave(ref dt, ref presCookie, ref custoInfoCookie, ref CompId, ref utype, CompId.ToString(), txtcustomername.Text, false, "WO");
+            new WebPlaceOrder().CookiesSave(ref dt, ref presCookie, ref custoInfoCookie, ref CompId, ref utype, CompId.ToString(), txtcustomername.Text, true, "WO");
             Response.Cookies.Add(presCookie);
             Response.Cookies.Add(custoInfoCookie);
             btncart.Style.Add("display", "inline-block");

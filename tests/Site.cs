@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using System.Web.SessionState;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+// What the tests share: the running site (./run.sh start) over HTTP as the app and the page scripts call it,
+// its database through the site's own QueryExecuteObject, and a request context for in-process calls.
+public static class Site
+{
+    public const string Url = "http://127.0.0.1:8080/";
+    public const string SessionCookie = "WOweborderSessionValue";
+
+    static HttpClient Client(CookieContainer cookies)
+    {
+        return new HttpClient(new HttpClientHandler { CookieContainer = cookies ?? new CookieContainer(), AllowAutoRedirect = true }) { Timeout = TimeSpan.FromSeconds(120) };
+    }
+
+    static string Post(string path, object body, CookieContainer cookies)
+    {
+        using (HttpClient client = Client(cookies))
+        {
+            HttpResponseMessage answer = client.PostAsync(Url + path, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result;
+            string text = answer.Content.ReadAsStringAsync().Result;
+            if (!answer.IsSuccessStatusCode)
+                throw new HttpRequestException((int)answer.StatusCode + " " + path + ": " + text);
+            return text;
+        }
+    }
+
+    /// <summary>An OrderService operation, posted as the mobile app posts it: a JSON object of the named arguments.</summary>
+    public static JToken Svc(string operation, object args)
+    {
+        return JToken.Parse(Post("OrderService.svc/" + operation, args, null));
+    }
+
+    /// <summary>An AutoCompleteService method as the page scripts call it; its answer's "d".</summary>
+    public static JToken Asmx(string method, object args, CookieContainer cookies = null)
+    {
+        return JObject.Parse(Post("AutoCompleteService.asmx/" + method, args ?? new { }, cookies))["d"];
+    }
+
+    public static DataTable Db(string sql)
+    {
+        return QueryExecuteObject.dataTable(sql);
+    }
+
+    /// <summary>Cookies of a login, "UserID~uType~isactive", as Stockorder restores its session from them.</summary>
+    public static CookieContainer Login(string value)
+    {
+        CookieContainer cookies = new CookieContainer();
+        cookies.Add(new Uri(Url), new Cookie(SessionCookie, value));
+        return cookies;
+    }
+
+    /// <summary>A request context for in-process calls, with a session.</summary>
+    public static HttpContext Context(string url = Url + "Stockorder.aspx")
+    {
+        HttpContext context = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(new StringWriter()));
+        SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
+            new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+        HttpContext.Current = context;
+        return context;
+    }
+}
+
+/// <summary>A Web Forms page in a browser's place: GET it, then post back its own form with view state and event target.</summary>
+public class BrowserPage
+{
+    public readonly CookieContainer Cookies;
+    public string Html = "";
+    string path;
+
+    public BrowserPage(string path, CookieContainer cookies)
+    {
+        this.path = path;
+        Cookies = cookies;
+        using (HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies }))
+            Html = client.GetStringAsync(Site.Url + path).Result;
+    }
+
+    /// <summary>The form's fields: every input with a name and its value.</summary>
+    public Dictionary<string, string> Fields()
+    {
+        Dictionary<string, string> fields = new Dictionary<string, string>();
+        foreach (Match m in Regex.Matches(Html, "<input[^>]*>"))
+        {
+            string tag = m.Value, type = Attr(tag, "type");
+            if (type == "submit" || type == "button" || type == "checkbox" && !tag.Contains("checked"))
+                continue;
+            string name = Attr(tag, "name");
+            if (name != null)
+                fields[name] = HttpUtility.HtmlDecode(Attr(tag, "value") ?? "");
+        }
+        return fields;
+    }
+
+    static string Attr(string tag, string name)
+    {
+        Match m = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"");
+        return m.Success ? m.Groups[1].Value : null;
+    }
+
+    /// <summary>Posts the form back: a button's name (value "x") or a link's __EVENTTARGET, with changed fields.</summary>
+    public BrowserPage Post(string button = null, string eventTarget = null, Dictionary<string, string> changes = null)
+    {
+        Dictionary<string, string> fields = Fields();
+        if (button != null)
+            fields[button] = "x";
+        if (eventTarget != null)
+        {
+            fields["__EVENTTARGET"] = eventTarget;
+            fields["__EVENTARGUMENT"] = "";
+        }
+        if (changes != null)
+            foreach (KeyValuePair<string, string> c in changes)
+                fields[c.Key] = c.Value;
+        using (HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies }))
+            Html = client.PostAsync(Site.Url + path, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
+        return this;
+    }
+
+    public string Cookie(string name)
+    {
+        Cookie c = Cookies.GetCookies(new Uri(Site.Url))[name];
+        return c == null ? null : HttpUtility.UrlDecode(c.Value);
+    }
+}
