@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using System.Web.SessionState;
 using Newtonsoft.Json;
@@ -20,7 +22,7 @@ public static class Site
 
     static HttpClient Client(CookieContainer cookies)
     {
-        return new HttpClient(new HttpClientHandler { CookieContainer = cookies ?? new CookieContainer(), AllowAutoRedirect = true }) { Timeout = TimeSpan.FromSeconds(120) };
+        return new HttpClient(new BrowserHandler(cookies ?? new CookieContainer())) { Timeout = TimeSpan.FromSeconds(120) };
     }
 
     static string Post(string path, object body, CookieContainer cookies)
@@ -60,6 +62,13 @@ public static class Site
         return cookies;
     }
 
+    /// <summary>Sets a cookie to a raw value as a page script does: CookieContainer.Add refuses the cart's JSON (commas), its Value setter doesn't.</summary>
+    public static void SetCookie(CookieContainer cookies, string name, string value)
+    {
+        cookies.Add(new Uri(Url), new Cookie(name, ""));
+        cookies.GetCookies(new Uri(Url))[name].Value = value;
+    }
+
     /// <summary>A request context for in-process calls, with a session.</summary>
     public static HttpContext Context(string url = Url + "Stockorder.aspx")
     {
@@ -82,7 +91,7 @@ public class BrowserPage
     {
         this.path = path;
         Cookies = cookies;
-        using (HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies }))
+        using (HttpClient client = new HttpClient(new BrowserHandler(Cookies)))
             Html = client.GetStringAsync(Site.Url + path).Result;
     }
 
@@ -122,7 +131,7 @@ public class BrowserPage
         if (changes != null)
             foreach (KeyValuePair<string, string> c in changes)
                 fields[c.Key] = c.Value;
-        using (HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies }))
+        using (HttpClient client = new HttpClient(new BrowserHandler(Cookies)))
             Html = client.PostAsync(Site.Url + path, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
         return this;
     }
@@ -131,5 +140,40 @@ public class BrowserPage
     {
         Cookie c = Cookies.GetCookies(new Uri(Site.Url))[name];
         return c == null ? null : HttpUtility.UrlDecode(c.Value);
+    }
+}
+
+/// <summary>Keeps cookies as a browser does. The site's cart cookie is JSON with commas, which CookieContainer's own
+/// Set-Cookie parsing splits into several cookies: here a Set-Cookie value runs to its first ';', and redirects are
+/// followed with the cookies just set.</summary>
+public class BrowserHandler : DelegatingHandler
+{
+    readonly CookieContainer cookies;
+
+    public BrowserHandler(CookieContainer cookies) : base(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false })
+    {
+        this.cookies = cookies;
+    }
+
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+    {
+        for (int hop = 0; ; hop++)
+        {
+            request.Headers.Remove("Cookie");
+            request.Headers.TryAddWithoutValidation("Cookie", cookies.GetCookieHeader(request.RequestUri));
+            HttpResponseMessage answer = await base.SendAsync(request, token);
+            IEnumerable<string> lines;
+            if (answer.Headers.TryGetValues("Set-Cookie", out lines))
+                foreach (string line in lines)
+                {
+                    string pair = line.Split(';')[0];
+                    int eq = pair.IndexOf('=');
+                    if (eq > 0)
+                        Site.SetCookie(cookies, pair.Substring(0, eq).Trim(), pair.Substring(eq + 1));
+                }
+            if (answer.Headers.Location == null || (int)answer.StatusCode / 100 != 3 || hop == 10)
+                return answer;
+            request = new HttpRequestMessage(HttpMethod.Get, new Uri(request.RequestUri, answer.Headers.Location));
+        }
     }
 }
