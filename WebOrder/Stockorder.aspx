@@ -137,7 +137,7 @@
             if (box.value.length < 2) {
                 return;
             }
-            callservice('GetCustomerData', { username: box.value, custype: '', loginid: '', loginuseraccesscompany: '' }, function (d) {
+            callservice('GetCustomerData', { username: box.value, custype: '', loginid: '', loginuseraccesscompany: '<%= WebCommon.companyids %>' }, function (d) {
                 var list = $get('custlist');
                 list.innerHTML = '';
                 for (var i = 0; d && i < d.length; i++) {

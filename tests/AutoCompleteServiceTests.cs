@@ -267,8 +267,18 @@ public class AutoCompleteServiceTests
     [Fact]
     public void A17_ScheduleForSave_warns_after_the_schedule_time()
     {
-        string expected = DateTime.Now > DateTime.Today.AddHours(18) ? "Orders placed after 6 PM are processed on the next working day." : "";
-        Assert.Equal(expected, (string)Site.Asmx("ScheduleForSave", null));
+        string old = Site.Db("select wuc_value from wo_user_configuration where wuc_id=38").Rows[0][0].ToString();
+        try
+        {
+            QueryExecuteObject.ExecuteQuery("update wo_user_configuration set wuc_value='00:00' where wuc_id=38");
+            Assert.Equal("Orders placed after 6 PM are processed on the next working day.", (string)Site.Asmx("ScheduleForSave", null));
+            QueryExecuteObject.ExecuteQuery("update wo_user_configuration set wuc_value='23:59:59' where wuc_id=38");
+            Assert.Equal("", (string)Site.Asmx("ScheduleForSave", null));
+        }
+        finally
+        {
+            QueryExecuteObject.ExecuteQuery("update wo_user_configuration set wuc_value='" + old + "' where wuc_id=38");
+        }
     }
 
     [Fact]

@@ -65,7 +65,10 @@ public class StockorderTests
     public void P2_getcustdetails_loads_the_picked_customer()
     {
         BrowserPage page = Open("11~R~True");
-        page.Post("btngetcustdetails", changes: new Dictionary<string, string> { { "hfcustid", "1003" }, { "txtcustomername", "Lakshmi Medical Stores" } });
+        // The customer box's script: GetCustomerData with the page's companies, the picked code into hfcustid.
+        string access = Regex.Match(page.Html, "loginuseraccesscompany: '([^']*)'").Groups[1].Value;
+        string[] found = ((string)Assert.Single(Site.Asmx("GetCustomerData", new { username = "Lakshmi", custype = "", loginid = "", loginuseraccesscompany = access }))).Split('|');
+        page.Post("btngetcustdetails", changes: new Dictionary<string, string> { { "hfcustid", found[0] }, { "txtcustomername", found[1] } });
         Assert.Equal(new[] { "Sunrise Surgicals", "Suresh Babu", "7 Temple Street", "T Nagar" },
             new[] { "lblcompany", "lblSalesMan", "lblAddress", "lblArea" }.Select(id => Text(page.Html, id)));
     }

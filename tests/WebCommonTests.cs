@@ -4,6 +4,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Web;
 using Newtonsoft.Json.Linq;
@@ -12,6 +13,13 @@ using Xunit;
 // WebCommon's public calls (W1-W16), in process against the running program's database and CRM stand-in.
 public class WebCommonTests
 {
+    // Mono's System.Net reads its settings on first use, which fails while a test's HttpContext stands in for a hosted site.
+    static WebCommonTests()
+    {
+        HttpContext.Current = null;
+        WebRequest.Create(Site.Url).Proxy.GetType();
+    }
+
     static readonly string CrmData = Path.Combine(Environment.GetEnvironmentVariable("WO_RUN") ?? "/tmp/weborder-run", "crm");
 
     static T InCulture<T>(string name, Func<T> call)
@@ -188,7 +196,7 @@ public class WebCommonTests
     public void W12_searchDataTable_finds_the_rows_of_a_value()
     {
         DataTable found = WebCommon.searchDataTable(Bills(), "customer", "City Medicals");
-        Assert.Equal(new[] { "502", "503" }, found.AsEnumerable().Select(r => r.Field<string>("billno")));
+        Assert.Equal(new[] { "502", "503" }, found.Rows.Cast<DataRow>().Select(r => (string)r["billno"]));
     }
 
     [Fact]
@@ -197,7 +205,7 @@ public class WebCommonTests
         InCulture("en-GB", () =>
         {
             DataTable bills = Bills();
-            Assert.Equal("501", Assert.Single(WebCommon.searchDataTable(bills, "billdate", "05/03/2026").Rows)["billno"]);
+            Assert.Equal("501", ((DataRow)Assert.Single(WebCommon.searchDataTable(bills, "billdate", "05/03/2026").Rows))["billno"]);
             DataTable none = WebCommon.searchDataTable(bills, "customer", "Hill View Chemists");
             Assert.Empty(none.Rows);
             Assert.Equal(4, none.Columns.Count);
@@ -268,7 +276,7 @@ public class WebCommonTests
 
     static int[][] Values(List<DataTable> tables)
     {
-        return tables.Select(t => t.AsEnumerable().Select(r => r.Field<int>("n")).ToArray()).ToArray();
+        return tables.Select(t => t.Rows.Cast<DataRow>().Select(r => (int)r["n"]).ToArray()).ToArray();
     }
 
     [Fact]

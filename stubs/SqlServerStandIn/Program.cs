@@ -8,10 +8,12 @@
 // The login's database, user name and password open that PostgreSQL database as that role.
 //
 // Translated here: [name] brackets, N'..' strings, with(nolock), TOP n / TOP (n) (as LIMIT), convert(type, x[, 103]),
-// datediff(minute, ..) (the part becomes a string), @name parameters of sp_executesql, and procedure calls:
+// count(..) (int, as in T-SQL), datediff(minute, ..) (the part becomes a string), @name parameters of sp_executesql
+// (strings go untyped, so PostgreSQL converts them to the type their place needs, as SQL Server does), and procedure calls:
 // RPC by name (CommandType.StoredProcedure), "exec name args" and a batch that starts with "name args" run as
 // "select * from dbo.name(args)", named parameters in PostgreSQL's named notation ("name" => value).
-// sp_configure, RECONFIGURE and OPENROWSET answer with the errors SQL Server gives without the OLE DB provider rights.
+// sp_configure, sp_MSset_oledb_prop, RECONFIGURE and OPENROWSET answer with the errors SQL Server gives when the
+// login may not change server settings and the OLE DB provider is missing.
 // What PostgreSQL is taught instead (text +, getdate(), datediff, isnull, int/text and bit/int comparisons) is in
 // db/00_compat.sql.
 using System;
@@ -122,17 +124,16 @@ class Session
 
     public async Task Run()
     {
+        Task running = Task.CompletedTask;
+        CancellationTokenSource cts = null;
         try
         {
-            Task running = Task.CompletedTask;
-            CancellationTokenSource cts = null;
             while (true)
             {
                 var (type, status, data) = await Read();
                 if (type == 6)
                 {
                     // Attention: stop what runs, then acknowledge with DONE(ATTN).
-Console.WriteLine("DBG attention " + DateTime.Now.ToString("HH:mm:ss.fff"));
                     cts?.Cancel();
                     await running;
                     var w = new W();
@@ -149,11 +150,15 @@ Console.WriteLine("DBG attention " + DateTime.Now.ToString("HH:mm:ss.fff"));
                     running = Task.Run(() => Handle(type, status, data, token));
             }
         }
-        catch (Exception e) when (e is EndOfStreamException || e is IOException || e is ObjectDisposedException || e is SocketException)
+        catch (Exception e)
         {
+            if (!(e is EndOfStreamException || e is IOException || e is ObjectDisposedException || e is SocketException))
+                Console.Error.WriteLine(e);
         }
         finally
         {
+            cts?.Cancel();
+            await running.ContinueWith(_ => { });
             pg?.Dispose();
             client.Dispose();
         }
@@ -243,7 +248,7 @@ Console.WriteLine("DBG attention " + DateTime.Now.ToString("HH:mm:ss.fff"));
                     throw new NotSupportedException("TDS message type " + type + " is not supported");
             }
         }
-        catch (Exception dbg) when (ct.IsCancellationRequested && Dbg(dbg))
+        catch (Exception) when (ct.IsCancellationRequested)
         {
             return;
         }
@@ -255,7 +260,6 @@ Console.WriteLine("DBG attention " + DateTime.Now.ToString("HH:mm:ss.fff"));
         await Send(w);
     }
 
-    static bool Dbg(Exception e) { Console.WriteLine("DBG cancelled " + DateTime.Now.ToString("HH:mm:ss.fff") + " " + e.GetType().Name + " " + e.Message); return true; }
     static void PreLogin(W w)
     {
         // VERSION 11.0.2100, ENCRYPTION not supported, INSTOPT ok, MARS off.
@@ -299,17 +303,17 @@ Console.WriteLine("DBG attention " + DateTime.Now.ToString("HH:mm:ss.fff"));
             return false;
         }
         int size = BitConverter.ToInt32(d, 8);
+        size = size >= 512 ? Math.Min(size, 32767) : 4096;
         w.Env(1, pg.Database, "master");
         w.EnvB(7, W.Collation, new byte[0]);
-        w.Env(4, (size >= 512 ? size : 4096).ToString(), "4096");
+        w.Env(4, size.ToString(), "4096");
         const string prog = "SqlServerStandIn";
         w.B(0xAD); w.U16(1 + 4 + 1 + prog.Length * 2 + 4);
         w.B(1); w.B(0x74); w.B(0); w.B(0); w.B(4); // SQL_TSQL, TDS 7.4
         w.BVar(prog);
         w.B(11); w.B(0); w.B(0x08); w.B(0x34); // 11.0.2100
         w.Done(0xFD, 0, 0, 0);
-        if (size >= 512)
-            packetSize = Math.Min(size, 32767);
+        packetSize = size;
         return true;
     }
 
@@ -499,7 +503,8 @@ Console.WriteLine("DBG attention " + DateTime.Now.ToString("HH:mm:ss.fff"));
                     bytes = len == 0xFFFF ? null : d.AsSpan(p, len).ToArray();
                     p += len == 0xFFFF ? 0 : len;
                 }
-                return new P { V = bytes == null ? null : enc.GetString(bytes), T = NpgsqlDbType.Text };
+                // Strings go untyped: PostgreSQL gives them the type their place needs, as SQL Server converts nvarchar.
+                return new P { V = bytes == null ? null : enc.GetString(bytes), T = NpgsqlDbType.Unknown };
             }
             default:
                 throw new NotSupportedException("parameter type 0x" + ty.ToString("X2") + " is not supported");
@@ -707,7 +712,7 @@ static class Tsql
                 // A procedure call: exec name args, or a batch that starts with name args.
                 int i = w0 == "exec" || w0 == "execute" ? 1 : 0;
                 string name = ProcName(t, i, out i);
-                if (name.EndsWith(".sp_configure", StringComparison.OrdinalIgnoreCase))
+                if (name.EndsWith(".sp_configure", StringComparison.OrdinalIgnoreCase) || name.EndsWith(".sp_msset_oledb_prop", StringComparison.OrdinalIgnoreCase))
                 {
                     s.ErrNo = 15247; s.ErrClass = 16;
                     s.Err = "User does not have permission to perform this action.";
@@ -804,6 +809,14 @@ static class Tsql
                 if (a.Count > 2 && a[2].Count == 1 && a[2][0].S == "103")
                     e = "to_char(" + e + ", 'DD/MM/YYYY')";
                 Put("cast(" + e + " as " + PgType(a[0]) + ")", k.Sp);
+                i = j;
+                continue;
+            }
+            if (lw == "count" && Is(t, i + 1, "("))
+            {
+                // COUNT is int in T-SQL, bigint in PostgreSQL.
+                int j = Close(t, i + 1);
+                Put("cast(count(" + Tr(t.GetRange(i + 2, j - i - 2), prm, used) + ") as integer)", k.Sp);
                 i = j;
                 continue;
             }
