@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -59,6 +60,22 @@ public class StockorderTests
         Assert.Equal("You Are Not Able To Place Orders, Your Credit Days Exceeded..!", Text(page.Html, "lblCustomerInfoMessage"));
         Assert.Equal("You Are Not Able To Place Orders, Your Credit Days Exceeded..!", Text(page.Html, "lblMessage"));
         Assert.DoesNotContain("name=\"btnsave\"", page.Html);
+    }
+
+    [Fact]
+    public void P1_under_maintenance_the_page_sends_users_to_the_maintenance_notice()
+    {
+        string ini = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "WebOrder", "WebOrder.ini");
+        string settings = File.ReadAllText(ini);
+        try
+        {
+            File.WriteAllText(ini, settings.Replace("WebMaintenance=0", "WebMaintenance=1"));
+            Assert.Contains("<h2>Scheduled maintenance</h2>", Open("1001~C~True").Html);
+        }
+        finally
+        {
+            File.WriteAllText(ini, settings);
+        }
     }
 
     [Fact]

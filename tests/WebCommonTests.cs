@@ -18,6 +18,7 @@ public class WebCommonTests
     {
         HttpContext.Current = null;
         WebRequest.Create(Site.Url).Proxy.GetType();
+        ServicePointManager.FindServicePoint(new Uri(Site.Url)).GetType();
     }
 
     static readonly string CrmData = Path.Combine(Environment.GetEnvironmentVariable("WO_RUN") ?? "/tmp/weborder-run", "crm");
@@ -112,7 +113,7 @@ public class WebCommonTests
         Site.Context("http://127.0.0.1:8080/Login.aspx");
         try { WebCommon.RegisterWebServerSetting(); }
         finally { HttpContext.Current = null; }
-        DataTable local = Site.Db("select ccwsd_crm_id, ccwsd_display_company_name, ccwsd_active from crm_customer_webserver_setting_detail where ccwsd_crm_cust_code=50001");
+        DataTable local = Site.Db("select ccwsd_crm_id, ccwsd_display_company_name from crm_customer_webserver_setting_detail where ccwsd_crm_cust_code=50001");
         Assert.Single(local.Rows);
         Assert.True(Convert.ToInt64(local.Rows[0]["ccwsd_crm_id"]) > 0);
         Assert.Equal("Sunrise Pharma Distributors", local.Rows[0]["ccwsd_display_company_name"]);
