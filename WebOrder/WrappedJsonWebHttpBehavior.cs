@@ -5,13 +5,22 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
+using System.Transactions;
 using System.Xml;
 
 // webHttp for OrderService's wrapped JSON requests. Mono's own request formatter reads only the first
 // argument of a wrapped body, and a body it can't read ends the whole process while it writes the fault.
 // This one reads every named argument; an unreadable body is answered with a fault as an operation error is.
+// Mono's listener also leaves an ambient transaction of its own on the thread that opens the host; it is
+// cleared once the host is open, or the site's connections on that pool thread would enlist in it.
 public class WrappedJsonWebHttpBehavior : WebHttpBehavior
 {
+    public override void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+    {
+        base.ApplyDispatchBehavior(endpoint, endpointDispatcher);
+        endpointDispatcher.ChannelDispatcher.Host.Opened += (sender, e) => Transaction.Current = null;
+    }
+
     protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
     {
         return new WrappedJsonRequestFormatter(operationDescription, base.GetRequestDispatchFormatter(operationDescription, endpoint));
