@@ -46,7 +46,7 @@ start() {
     (cd "$run/crm" && exec dotnet "$top"/stubs/CrmStandIn/bin/Debug/net10.0/CrmStandIn.dll $crmport \
         --users crmuser:crm123 --versions 2.1 \
         > "$run/crm.log" 2>&1) & echo $! >> "$run/pids"
-    MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$top/WebOrder" /socket=tcp:127.0.0.1:$fcgiport \
+    LANG=en_GB.UTF-8 MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$top/WebOrder" /socket=tcp:127.0.0.1:$fcgiport \
         /logfile="$run/fastcgi.log" /loglevels=Standard > "$run/fastcgi.out" 2>&1 & echo $! >> "$run/pids"
     sed -e "s#@RUN@#$run#g" -e "s#@ROOT@#$top/WebOrder#g" -e "s#@WEB@#$webport#g" -e "s#@FCGI@#$fcgiport#g" \
         "$top/nginx.conf" > "$run/nginx.conf"
