@@ -25,7 +25,7 @@ $$;
 create or replace function public.isnull(a anycompatible, b anycompatible) returns anycompatible language sql immutable as 'select coalesce(a, b)';
 
 -- int and text compared as T-SQL does (the text is converted to a number, '' to 0):
--- cus_code = '' + @SearchText + '', int_col in (select text_col ...), int_col like '12%'.
+-- cus_code = '' + @SearchText + '', int_col in (select text_col ...), int_col like '12%' (the stand-in sends ilike).
 -- Declared for bigint only, so int and smallint columns reach them through PostgreSQL's implicit casts.
 create or replace function public.tsql_num(b text) returns bigint language sql immutable as $$select (case when btrim(b) = '' then '0' else b end)::bigint$$;
 create or replace function public.tsql_int_eq_text(a bigint, b text) returns boolean language sql immutable as 'select a = public.tsql_num(b)';
@@ -38,13 +38,13 @@ drop operator if exists public.= (bigint, text);
 drop operator if exists public.= (text, bigint);
 drop operator if exists public.<> (bigint, text);
 drop operator if exists public.<> (text, bigint);
-drop operator if exists public.~~ (bigint, text);
+drop operator if exists public.~~* (bigint, text);
 drop operator if exists public.!~~ (bigint, text);
 create operator public.= (leftarg = bigint, rightarg = text, function = public.tsql_int_eq_text);
 create operator public.= (leftarg = text, rightarg = bigint, function = public.tsql_text_eq_int);
 create operator public.<> (leftarg = bigint, rightarg = text, function = public.tsql_int_ne_text);
 create operator public.<> (leftarg = text, rightarg = bigint, function = public.tsql_text_ne_int);
-create operator public.~~ (leftarg = bigint, rightarg = text, function = public.tsql_int_like_text);
+create operator public.~~* (leftarg = bigint, rightarg = text, function = public.tsql_int_like_text);
 create operator public.!~~ (leftarg = bigint, rightarg = text, function = public.tsql_int_notlike_text);
 
 -- bit columns (boolean here) compared with and given 0/1, as the site writes them: wss_active=1, values(..., 1, ...).

@@ -61,6 +61,14 @@ public class AutoCompleteServiceTests
     }
 
     [Fact]
+    public void A2_A5_searches_match_names_without_regard_to_case()
+    {
+        Assert.Equal(Call("GetCustomerData", new { username = "Green", custype = "", loginid = "", loginuseraccesscompany = "1,2" }),
+            Call("GetCustomerData", new { username = "green", custype = "", loginid = "", loginuseraccesscompany = "1,2" }));
+        Assert.Equal(AutoCompleteService.GetProducts("Syrup"), AutoCompleteService.GetProducts("syrup"));
+    }
+
+    [Fact]
     public void A3_GetCustData_finds_the_customer_by_code()
     {
         Assert.StartsWith("1003|Lakshmi Medical Stores|", Assert.Single(Call("GetCustData", new { username = "1003" })));

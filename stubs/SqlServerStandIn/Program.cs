@@ -12,8 +12,8 @@
 // (strings go untyped, so PostgreSQL converts them to the type their place needs, as SQL Server does), and procedure calls:
 // RPC by name (CommandType.StoredProcedure), "exec name args" and a batch that starts with "name args" run as
 // "select * from dbo.name(args)", named parameters in PostgreSQL's named notation ("name" => value).
-// sp_configure, sp_MSset_oledb_prop, RECONFIGURE and OPENROWSET answer with the errors SQL Server gives when the
-// login may not change server settings and the OLE DB provider is missing.
+// sp_configure, which starts the Excel upload's batches, answers with the error SQL Server gives when the login may
+// not change server settings. LIKE goes as ILIKE: SQL Server's default collation compares without regard to case.
 // What PostgreSQL is taught instead (text +, getdate(), datediff, isnull, int/text and bit/int comparisons) is in
 // db/00_compat.sql.
 using System;
@@ -696,23 +696,12 @@ static class Tsql
         {
             var s = new Stmt();
             string w0 = t[0].K == 'w' ? t[0].S.ToLowerInvariant() : "";
-            int ors = t.FindIndex(x => x.K == 'w' && x.S.Equals("openrowset", StringComparison.OrdinalIgnoreCase));
-            if (ors >= 0)
-            {
-                s.ErrNo = 7302; s.ErrClass = 16;
-                s.Err = "Cannot create an instance of OLE DB provider \"" + (ors + 2 < t.Count ? t[ors + 2].S.Trim('\'') : "") + "\" for linked server \"(null)\".";
-            }
-            else if (w0 == "reconfigure")
-            {
-                s.ErrNo = 5812; s.ErrClass = 14;
-                s.Err = "You do not have permission to run the RECONFIGURE statement.";
-            }
-            else if (w0 == "exec" || w0 == "execute" || st.Count == 0 && (t[0].K == 'q' || t[0].K == 'w' && !Keywords.Contains(w0)))
+            if (w0 == "exec" || w0 == "execute" || st.Count == 0 && (t[0].K == 'q' || t[0].K == 'w' && !Keywords.Contains(w0)))
             {
                 // A procedure call: exec name args, or a batch that starts with name args.
                 int i = w0 == "exec" || w0 == "execute" ? 1 : 0;
                 string name = ProcName(t, i, out i);
-                if (name.EndsWith(".sp_configure", StringComparison.OrdinalIgnoreCase) || name.EndsWith(".sp_msset_oledb_prop", StringComparison.OrdinalIgnoreCase))
+                if (name.EndsWith(".sp_configure", StringComparison.OrdinalIgnoreCase))
                 {
                     s.ErrNo = 15247; s.ErrClass = 16;
                     s.Err = "User does not have permission to perform this action.";
@@ -810,6 +799,11 @@ static class Tsql
                     e = "to_char(" + e + ", 'DD/MM/YYYY')";
                 Put("cast(" + e + " as " + PgType(a[0]) + ")", k.Sp);
                 i = j;
+                continue;
+            }
+            if (lw == "like")
+            {
+                Put("ilike", k.Sp);
                 continue;
             }
             if (lw == "count" && Is(t, i + 1, "("))
