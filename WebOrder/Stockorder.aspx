@@ -87,10 +87,7 @@
         // The row's cells: 0 code, 7 stock, 9 price, 10 tax; the row total is quantity x price plus tax.
         function savequantity(box) {
             var row = box.parentNode.parentNode;
-            var qty = parseInt(box.value, 10) > 0 ? parseInt(box.value, 10) : 0;
-            var amount = qty * parseFloat(row.cells[9].innerHTML);
-            box.value = qty > 0 ? qty : '';
-            $get(box.id.replace('txtqty', 'txttotal')).innerHTML = (amount + amount * (parseFloat(row.cells[10].innerHTML) || 0) / 100).toFixed(2);
+            var qty = showtotal(box);
             checkstock();
             pending.push({ C: row.cells[0].innerHTML, Q: qty });
             if (pending.length == 1) {
@@ -98,8 +95,27 @@
             }
         }
 
+        function showtotal(box) {
+            var row = box.parentNode.parentNode;
+            var qty = parseInt(box.value, 10) > 0 ? parseInt(box.value, 10) : 0;
+            var amount = qty * parseFloat(row.cells[9].innerHTML);
+            box.value = qty > 0 ? qty : '';
+            $get(box.id.replace('txtqty', 'txttotal')).innerHTML = (amount + amount * (parseFloat(row.cells[10].innerHTML) || 0) / 100).toFixed(2);
+            return qty;
+        }
+
+        // The lines the page came with: with an empty cart cookie, the cart restored from the saved cart.
+        function shownlines() {
+            var lines = '', rows = $get('gvstockorder') ? $get('gvstockorder').rows : [];
+            for (var i = 1; i < rows.length; i++) {
+                var qty = parseInt(rows[i].getElementsByTagName('input')[0].defaultValue, 10);
+                lines += qty > 0 ? JSON.stringify({ C: rows[i].cells[0].innerHTML, Q: qty }) : '';
+            }
+            return lines;
+        }
+
         function sendnext() {
-            var item = pending[0], cart = getcookie(cartcookie);
+            var item = pending[0], cart = getcookie(cartcookie) || shownlines();
             if (item.Q == 0 && cart.indexOf('"C":"' + item.C + '"') < 0) {
                 sent(null);
                 return;
@@ -165,6 +181,10 @@
             var cart = getcookie(cartcookie);
             if (cart.indexOf('"C"') >= 0) {
                 buttonvisible(cart.split('"C"').length - 1);
+            }
+            var rows = $get('gvstockorder') ? $get('gvstockorder').rows : [];
+            for (var i = 1; i < rows.length; i++) {
+                showtotal(rows[i].getElementsByTagName('input')[0]);
             }
             checkstock();
         };

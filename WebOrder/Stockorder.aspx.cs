@@ -282,7 +282,7 @@ public partial class Stockorder : System.Web.UI.Page
             DataTable productDT = new WebPlaceOrder().getProductListFromCookies(Session["uType"], Session["UserID"], Session["customercompanyid"], ref presCookie, ref custoInfoCookie);
             Response.Cookies.Add(custoInfoCookie);
             object dt = productDT;
-            PlaceOrder.Save(Session["uType"], Session["UserID"], Session["UserID"].ToString(), txtcustomername.Text, ref dt, GarreDor.Common.GlobalVariables.SqlConnectionString,
+            PlaceOrder.Save(Session["uType"], Session["UserID"], Session["uType"].ToString().ToLower().Equals("c") ? Session["UserId"].ToString() : hfcustid.Value, txtcustomername.Text, ref dt, GarreDor.Common.GlobalVariables.SqlConnectionString,
                                             ref stockorderpageCommonVariable.orderStatus,
                                             ref stockorderpageCommonVariable.orderSeqNo,
                                             ref stockorderpageCommonVariable.OrderNo,
@@ -475,7 +475,7 @@ public partial class Stockorder : System.Web.UI.Page
             object dt = Session[sessiontable];
             object typ = Session["uType"];
             object compid = Session["UserID"];
-		new WebPlaceOrder().CookiesSave(ref dt, ref myCookie, ref CustomerPresCookie, ref compid, ref typ, compid.ToString(), txtcustomername.Text, addcart, "WO");
+		new WebPlaceOrder().CookiesSave(ref dt, ref myCookie, ref CustomerPresCookie, ref compid, ref typ, Session["uType"].ToString().ToLower().Equals("c") ? Session["UserId"].ToString() : hfcustid.Value, txtcustomername.Text, addcart, "WO");
             Response.Cookies.Add(myCookie);
             Response.Cookies.Add(CustomerPresCookie);
         }
@@ -574,7 +574,7 @@ public partial class Stockorder : System.Web.UI.Page
             object dt = orderitems;
             object utype = Session["uType"];
             object CompId = Session["UserID"];
-            new WebPlaceOrder().CookiesSave(ref dt, ref presCookie, ref custoInfoCookie, ref CompId, ref utype, CompId.ToString(), txtcustomername.Text, true, "WO");
+            new WebPlaceOrder().CookiesSave(ref dt, ref presCookie, ref custoInfoCookie, ref CompId, ref utype, Session["uType"].ToString().ToLower().Equals("c") ? Session["UserId"].ToString() : hfcustid.Value, txtcustomername.Text, false, "WO");
             Response.Cookies.Add(presCookie);
             Response.Cookies.Add(custoInfoCookie);
             btncart.Style.Add("display", "inline-block");

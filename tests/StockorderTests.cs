@@ -91,7 +91,7 @@ public class StockorderTests
     }
 
     [Fact]
-    public void P3_cart_saves_the_cart_to_the_cookie_and_the_database()
+    public void P3_cart_saves_the_cart_to_the_cookie()
     {
         int qty = new Random().Next(2, 100);
         BrowserPage page = Open("1001~C~True", "");
@@ -100,7 +100,6 @@ public class StockorderTests
         JToken line = Assert.Single(CartOf(page));
         Assert.Equal("106", (string)line["C"]);
         Assert.Equal(qty, (int)line["Q"]);
-        Assert.Equal(page.Cookie(Cart), Site.Db("select cd_detail_value from cookies_data where cd_screen_tag='WO' and cd_loginid=1001").Rows[0][0]);
         Assert.Equal(qty.ToString(), Text(page.Html, "lblquantity"));
     }
 
@@ -125,11 +124,15 @@ public class StockorderTests
             Regex.Matches(view, "<td>(.*?)</td>").Cast<Match>().Select(m => m.Groups[1].Value));
     }
 
-    [Fact]
-    public void P6_save_places_the_order_and_shows_its_number()
+    [Theory]
+    [InlineData("1001~C~True", "")]
+    [InlineData("11~R~True", "1001")]
+    public void P6_save_places_the_order_for_the_customer_and_shows_its_number(string login, string picked)
     {
         int qty = new Random().Next(2, 100);
-        BrowserPage page = Open("1001~C~True", "");
+        BrowserPage page = Open(login, "");
+        if (picked != "")
+            page.Post("btngetcustdetails", changes: new Dictionary<string, string> { { "hfcustid", picked } });
         Type(page, "101", qty);
         page.Post("btnsave");
         string billno = Regex.Match(Text(page.Html, "lblsaveinfomessage"), "^Order placed successfully. Your Order Number is (\\d+).$").Groups[1].Value;
