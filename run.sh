@@ -5,8 +5,7 @@
 set -eu
 top=$(cd "$(dirname "$0")" && pwd)
 run=${WO_RUN:-/tmp/weborder-run}
-pgport=${WO_PGPORT:-55432}
-tdsport=14330 crmport=18080 fcgiport=9000 webport=8080
+pgport=55432 tdsport=14330 crmport=18080 fcgiport=9000 webport=8080
 pgbin=/usr/lib/postgresql/15/bin
 
 install() {

@@ -33,8 +33,7 @@ public static class WebConfigINI
 
     public const string FileName = "WebOrder.ini";
 
-    // The folder the INI file lives in: the site root when hosted; otherwise the assembly's folder,
-    // or its parent when the assembly sits in the site's bin folder.
+    // The folder the INI file lives in: the site root when hosted; otherwise the assembly's folder.
     public static readonly string path = findPath();
 
     private static readonly object fileLock = new object();
@@ -45,12 +44,7 @@ public static class WebConfigINI
         try { folder = HttpRuntime.AppDomainAppPath; }
         catch { }
         if (string.IsNullOrEmpty(folder))
-        {
             folder = Path.GetDirectoryName(typeof(WebConfigINI).Assembly.Location);
-            DirectoryInfo parent = Directory.GetParent(folder);
-            if (!File.Exists(Path.Combine(folder, FileName)) && parent != null && File.Exists(Path.Combine(parent.FullName, FileName)))
-                folder = parent.FullName;
-        }
         return folder.TrimEnd('/', '\\');
     }
 

@@ -11,54 +11,25 @@ create operator public.+ (leftarg = text, rightarg = text, function = public.tsq
 -- getdate(): the local date and time, to the millisecond.
 create or replace function public.getdate() returns timestamp language sql stable as 'select localtimestamp(3)';
 
--- datediff(minute, a, b): the stand-in passes the date part as a string. Counts the boundaries crossed, as T-SQL does.
+-- datediff(minute, a, b): the stand-in passes the date part as a string. Counts the minute boundaries crossed, as T-SQL does.
 create or replace function public.datediff(part text, a timestamp, b timestamp) returns integer language sql immutable as $$
-select (case lower(part)
-    when 'day' then b::date - a::date
-    when 'hour' then extract(epoch from date_trunc('hour', b) - date_trunc('hour', a)) / 3600
-    when 'minute' then extract(epoch from date_trunc('minute', b) - date_trunc('minute', a)) / 60
-    when 'second' then extract(epoch from date_trunc('second', b) - date_trunc('second', a))
-end)::integer
+select (extract(epoch from date_trunc('minute', b) - date_trunc('minute', a)) / 60)::integer
 $$;
-
--- isnull(a, b)
-create or replace function public.isnull(a anycompatible, b anycompatible) returns anycompatible language sql immutable as 'select coalesce(a, b)';
 
 -- int and text compared as T-SQL does (the text is converted to a number, '' to 0):
 -- cus_code = '' + @SearchText + '', int_col in (select text_col ...), int_col like '12%' (the stand-in sends ilike).
 -- Declared for bigint only, so int and smallint columns reach them through PostgreSQL's implicit casts.
 create or replace function public.tsql_num(b text) returns bigint language sql immutable as $$select (case when btrim(b) = '' then '0' else b end)::bigint$$;
 create or replace function public.tsql_int_eq_text(a bigint, b text) returns boolean language sql immutable as 'select a = public.tsql_num(b)';
-create or replace function public.tsql_text_eq_int(a text, b bigint) returns boolean language sql immutable as 'select public.tsql_num(a) = b';
-create or replace function public.tsql_int_ne_text(a bigint, b text) returns boolean language sql immutable as 'select a <> public.tsql_num(b)';
-create or replace function public.tsql_text_ne_int(a text, b bigint) returns boolean language sql immutable as 'select public.tsql_num(a) <> b';
 create or replace function public.tsql_int_like_text(a bigint, b text) returns boolean language sql immutable as 'select a::text like b';
-create or replace function public.tsql_int_notlike_text(a bigint, b text) returns boolean language sql immutable as 'select a::text not like b';
 drop operator if exists public.= (bigint, text);
-drop operator if exists public.= (text, bigint);
-drop operator if exists public.<> (bigint, text);
-drop operator if exists public.<> (text, bigint);
 drop operator if exists public.~~* (bigint, text);
-drop operator if exists public.!~~ (bigint, text);
 create operator public.= (leftarg = bigint, rightarg = text, function = public.tsql_int_eq_text);
-create operator public.= (leftarg = text, rightarg = bigint, function = public.tsql_text_eq_int);
-create operator public.<> (leftarg = bigint, rightarg = text, function = public.tsql_int_ne_text);
-create operator public.<> (leftarg = text, rightarg = bigint, function = public.tsql_text_ne_int);
 create operator public.~~* (leftarg = bigint, rightarg = text, function = public.tsql_int_like_text);
-create operator public.!~~ (leftarg = bigint, rightarg = text, function = public.tsql_int_notlike_text);
 
 -- bit columns (boolean here) compared with and given 0/1, as the site writes them: wss_active=1, values(..., 1, ...).
 create or replace function public.tsql_bool_eq_int(a boolean, b bigint) returns boolean language sql immutable as 'select a = (b <> 0)';
-create or replace function public.tsql_int_eq_bool(a bigint, b boolean) returns boolean language sql immutable as 'select (a <> 0) = b';
-create or replace function public.tsql_bool_ne_int(a boolean, b bigint) returns boolean language sql immutable as 'select a <> (b <> 0)';
-create or replace function public.tsql_int_ne_bool(a bigint, b boolean) returns boolean language sql immutable as 'select (a <> 0) <> b';
 drop operator if exists public.= (boolean, bigint);
-drop operator if exists public.= (bigint, boolean);
-drop operator if exists public.<> (boolean, bigint);
-drop operator if exists public.<> (bigint, boolean);
 create operator public.= (leftarg = boolean, rightarg = bigint, function = public.tsql_bool_eq_int);
-create operator public.= (leftarg = bigint, rightarg = boolean, function = public.tsql_int_eq_bool);
-create operator public.<> (leftarg = boolean, rightarg = bigint, function = public.tsql_bool_ne_int);
-create operator public.<> (leftarg = bigint, rightarg = boolean, function = public.tsql_int_ne_bool);
 -- integer to boolean in assignments (insert values, update set), as T-SQL converts 0/1 to bit. Needs a superuser.
 update pg_cast set castcontext = 'a' where castsource = 'integer'::regtype and casttarget = 'boolean'::regtype;

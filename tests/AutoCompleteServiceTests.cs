@@ -11,24 +11,9 @@ using Xunit;
 // results checked against db/03_seed.sql or against what the call wrote.
 public class AutoCompleteServiceTests
 {
-    const string Cart = "WOweborderCart";
-
-    static CookieContainer Login(string login, string cart = null)
-    {
-        CookieContainer cookies = Site.Login(login);
-        if (cart != null)
-            Site.SetCookie(cookies, Cart, cart);
-        return cookies;
-    }
-
     static string[] Call(string method, object args, CookieContainer cookies = null)
     {
         return Site.Asmx(method, args, cookies).ToObject<string[]>();
-    }
-
-    static JArray CartOf(CookieContainer cookies)
-    {
-        return JArray.Parse(cookies.GetCookies(new Uri(Site.Url))[Cart].Value);
     }
 
     static decimal? Qty(JArray cart, string code)
@@ -37,10 +22,10 @@ public class AutoCompleteServiceTests
     }
 
     // The site reads its settings (WebCommon's statics) when a page or MobileOrderProductSearch runs.
-    static void SetSetting(string sql)
+    static void SetSetting(string sql, params object[] values)
     {
-        QueryExecuteObject.ExecuteQuery(sql);
-        Call("MobileOrderProductSearch", new { searchtext = "no such product" }, Login("1001~C~True"));
+        Site.Db(sql, values);
+        Call("MobileOrderProductSearch", new { searchtext = "no such product" }, Site.Login("1001~C~True"));
     }
 
     [Fact]
@@ -135,7 +120,7 @@ public class AutoCompleteServiceTests
     [Fact]
     public void A9_MobileOrderProductSearch_renders_products_with_the_cart_quantity()
     {
-        string[] r = Call("MobileOrderProductSearch", new { searchtext = "Paracetamol" }, Login("1001~C~True", "[{\"C\":\"101\",\"Q\":4}]"));
+        string[] r = Call("MobileOrderProductSearch", new { searchtext = "Paracetamol" }, Site.Login("1001~C~True", "[{\"C\":\"101\",\"Q\":4}]"));
         Assert.Contains("Paracetamol 500mg Tab", r[0]);
         Assert.Contains("RATE : &#8377;&nbsp;18.50", r[0]);
         Assert.Contains("id=rowid0>4</span>", r[0]);
@@ -146,10 +131,10 @@ public class AutoCompleteServiceTests
     [Fact]
     public void MobileOrderProductSearch_blocks_items_expiring_within_the_allowed_days_and_without_stock()
     {
-        string[] expiring = Call("MobileOrderProductSearch", new { searchtext = "Vitamin C" }, Login("1001~C~True"));
+        string[] expiring = Call("MobileOrderProductSearch", new { searchtext = "Vitamin C" }, Site.Login("1001~C~True"));
         Assert.Contains("Expiryalert(\"Vitamin C Chewable Tab expiry with in 21 days. Item allow only more than 30 days.\")", expiring[0]);
         Assert.DoesNotContain("mpshow(", expiring[0]);
-        string[] nostock = Call("MobileOrderProductSearch", new { searchtext = "Cough Syrup" }, Login("1001~C~True"));
+        string[] nostock = Call("MobileOrderProductSearch", new { searchtext = "Cough Syrup" }, Site.Login("1001~C~True"));
         Assert.Contains("Zero Stock Access Denied Ordering.", nostock[0]);
         Assert.DoesNotContain("mpshow(", nostock[0]);
     }
@@ -157,12 +142,12 @@ public class AutoCompleteServiceTests
     [Fact]
     public void A10_MobileOrderCookiesSave_adds_the_product_to_the_cart_cookie()
     {
-        CookieContainer cookies = Login("1001~C~True", "[{\"C\":\"101\",\"Q\":2}]");
+        CookieContainer cookies = Site.Login("1001~C~True", "[{\"C\":\"101\",\"Q\":2}]");
         string products = JsonConvert.SerializeObject(new[] { new { Product_Code = "106", Product_Name = "Cotton Bandage 10cm", Quantity = 0m, Free = "", Offer = "",
             Price = 12.00m, MRP = 18.00m, Total = 0m, Tax = "5.00", CompanyID = "2", Stock = 350m, Prod_Expiry_Age = "1500", Cmp_Shortname = "SSG",
             Prod_Alternatecode = "BND10", Prod_Minbillqty = "1", Prod_Maxbillqty = "200", Boxpack = "1 ROLL", ConfigQty = "350.00", MFR = "SURGI" } });
         Site.Asmx("MobileOrderCookiesSave", new { products, Quantity = 3 }, cookies);
-        JArray cart = CartOf(cookies);
+        JArray cart = Site.CartOf(cookies);
         Assert.Equal(2, cart.Count);
         Assert.Equal(2m, Qty(cart, "101"));
         Assert.Equal(3m, Qty(cart, "106"));
@@ -171,7 +156,7 @@ public class AutoCompleteServiceTests
     [Fact]
     public void A11_SaveOrderDetails_renders_the_cart_with_its_total()
     {
-        string[] r = Call("SaveOrderDetails", null, Login("1001~C~True", "[{\"C\":\"106\",\"Q\":3}]"));
+        string[] r = Call("SaveOrderDetails", null, Site.Login("1001~C~True", "[{\"C\":\"106\",\"Q\":3}]"));
         Assert.Contains("Cotton Bandage 10cm", r[0]);
         Assert.Contains("Orderdelete(106)", r[0]);
         Assert.Equal(new[] { "37.80", "1" }, r.Skip(1));
@@ -180,15 +165,15 @@ public class AutoCompleteServiceTests
     [Fact]
     public void A12_Orderdelete_removes_the_line_from_the_cart_cookie()
     {
-        CookieContainer cookies = Login("1001~C~True", "[{\"C\":\"101\",\"Q\":2},{\"C\":\"106\",\"Q\":3}]");
+        CookieContainer cookies = Site.Login("1001~C~True", "[{\"C\":\"101\",\"Q\":2},{\"C\":\"106\",\"Q\":3}]");
         Site.Asmx("Orderdelete", new { productcode = "101" }, cookies);
-        Assert.Equal("106", (string)Assert.Single(CartOf(cookies))["C"]);
+        Assert.Equal("106", (string)Assert.Single(Site.CartOf(cookies))["C"]);
     }
 
     [Fact]
     public void A13_AlertMessageInformation_asks_to_complete_an_open_order()
     {
-        Assert.Equal("Please Complete Your Order.", (string)Site.Asmx("AlertMessageInformation", new { alerttype = "loginalert", productcode = "" }, Login("1001~C~True", "[{\"C\":\"106\",\"Q\":1}]")));
+        Assert.Equal("Please Complete Your Order.", (string)Site.Asmx("AlertMessageInformation", new { alerttype = "loginalert", productcode = "" }, Site.Login("1001~C~True", "[{\"C\":\"106\",\"Q\":1}]")));
     }
 
     [Fact]
@@ -196,7 +181,7 @@ public class AutoCompleteServiceTests
     {
         string old = Site.Db("select conf_value from configuration where conf_name='WOmaxorderline'").Rows[0][0].ToString();
         Func<string, string, string, string> alert = (type, code, cart) =>
-            (string)Site.Asmx("AlertMessageInformation", new { alerttype = type, productcode = code }, Login("1001~C~True", cart));
+            (string)Site.Asmx("AlertMessageInformation", new { alerttype = type, productcode = code }, Site.Login("1001~C~True", cart));
         string two = "[{\"C\":\"101\",\"Q\":1},{\"C\":\"106\",\"Q\":1}]";
         try
         {
@@ -208,7 +193,7 @@ public class AutoCompleteServiceTests
         }
         finally
         {
-            SetSetting("update configuration set conf_value='" + old + "' where conf_name='WOmaxorderline'");
+            SetSetting("update configuration set conf_value=@p0 where conf_name='WOmaxorderline'", old);
         }
     }
 
@@ -217,19 +202,19 @@ public class AutoCompleteServiceTests
     static DataTable Order(int company, string billno)
     {
         return Site.Db("select h.soh_customercode, h.soh_remarks, d.sod_prod_code, d.sod_qty from salesorder_header h join salesorder_detail d on d.sod_seqno=h.soh_seqno"
-            + " and d.sod_companyid=h.soh_companyid and d.sod_tranyear=h.soh_tranyear where h.soh_companyid=" + company + " and h.soh_billno=" + long.Parse(billno) + " order by d.sod_sno");
+            + " and d.sod_companyid=h.soh_companyid and d.sod_tranyear=h.soh_tranyear where h.soh_companyid=@p0 and h.soh_billno=@p1 order by d.sod_sno", company, long.Parse(billno));
     }
 
     [Fact]
     public void A14_MobileOrderSave_places_the_cart_as_an_order()
     {
         string remark = "A14 " + Guid.NewGuid().ToString("N").Substring(0, 10);
-        CookieContainer cookies = Login("1001~C~True", "[{\"C\":\"105\",\"Q\":11}]");
+        CookieContainer cookies = Site.Login("1001~C~True", "[{\"C\":\"105\",\"Q\":11}]");
         string[] r = Call("MobileOrderSave", new { remarks = remark }, cookies);
         Assert.Equal("success", r[1]);
         DataRow line = Assert.Single(Order(2, r[0].Replace("Your Order Number is ", "")).Rows.Cast<DataRow>());
         Assert.Equal(new object[] { 1001, remark, 105, 11m }, new object[] { Convert.ToInt32(line[0]), line[1], Convert.ToInt32(line[2]), line[3] });
-        Assert.Equal("", cookies.GetCookies(new Uri(Site.Url))[Cart].Value);
+        Assert.Equal("", Site.Cookie(cookies, Site.Cart));
     }
 
     [Fact]
@@ -239,7 +224,7 @@ public class AutoCompleteServiceTests
         try
         {
             SetSetting("update wo_user_configuration set wuc_value='2' where wuc_id=48");
-            string[] r = Call("MobileOrderSave", new { remarks = "" }, Login("1001~C~True", "[{\"C\":\"105\",\"Q\":11},{\"C\":\"106\",\"Q\":2},{\"C\":\"107\",\"Q\":120}]"));
+            string[] r = Call("MobileOrderSave", new { remarks = "" }, Site.Login("1001~C~True", "[{\"C\":\"105\",\"Q\":11},{\"C\":\"106\",\"Q\":2},{\"C\":\"107\",\"Q\":120}]"));
             Assert.Equal("success", r[1]);
             string[] billnos = r[0].Replace("Your Order Number is ", "").Split(',');
             Assert.Equal(2, billnos.Length);
@@ -249,22 +234,22 @@ public class AutoCompleteServiceTests
         }
         finally
         {
-            SetSetting("update wo_user_configuration set wuc_value='" + old + "' where wuc_id=48");
+            SetSetting("update wo_user_configuration set wuc_value=@p0 where wuc_id=48", old);
         }
     }
 
     [Fact]
     public void A15_CookiesClear_empties_the_cart_cookie()
     {
-        CookieContainer cookies = Login("1001~C~True", "[{\"C\":\"106\",\"Q\":3}]");
+        CookieContainer cookies = Site.Login("1001~C~True", "[{\"C\":\"106\",\"Q\":3}]");
         Assert.Equal("success", (string)Site.Asmx("CookiesClear", null, cookies));
-        Assert.Equal("", cookies.GetCookies(new Uri(Site.Url))[Cart].Value);
+        Assert.Equal("", Site.Cookie(cookies, Site.Cart));
     }
 
     [Fact]
     public void A16_GetCustomerInformation_describes_the_picked_customer()
     {
-        CookieContainer cookies = Login("12~R~True");
+        CookieContainer cookies = Site.Login("12~R~True");
         Site.SetCookie(cookies, "WOweborderCustomerInfo", "1003~Lakshmi Medical Stores");
         JObject info = (JObject)Assert.Single(JArray.Parse((string)Site.Asmx("GetCustomerInformation", null, cookies)));
         Assert.Equal(new[] { "7 Temple Street", "Sunrise Surgicals", "T Nagar", "9842000003", "Suresh Babu", "Chennai", "600017" },
@@ -285,7 +270,7 @@ public class AutoCompleteServiceTests
         }
         finally
         {
-            QueryExecuteObject.ExecuteQuery("update wo_user_configuration set wuc_value='" + old + "' where wuc_id=38");
+            Site.Db("update wo_user_configuration set wuc_value=@p0 where wuc_id=38", old);
         }
     }
 

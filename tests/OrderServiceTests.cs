@@ -34,8 +34,8 @@ public class OrderServiceTests
     static int NewBill(int company, decimal amount)
     {
         int seqno = Unique();
-        QueryExecuteObject.ExecuteQuery("insert into outstanding_detail (osd_companycode, osd_tranyear, osd_seqno, osd_vouchertype, osd_transtype, osd_voucherno, osd_voucherdate, osd_cus_code, osd_billamount, osd_balance) values ("
-            + company + ", '2026-2027', " + seqno + ", 'SB', 'Sales Invoice', 'T" + seqno + "', current_timestamp, 1004, " + amount + ", " + amount + ")");
+        Site.Db("insert into outstanding_detail (osd_companycode, osd_tranyear, osd_seqno, osd_vouchertype, osd_transtype, osd_voucherno, osd_voucherdate, osd_cus_code, osd_billamount, osd_balance)"
+            + " values (@p0, '2026-2027', @p1, 'SB', 'Sales Invoice', @p2, current_timestamp, 1004, @p3, @p3)", company, seqno, "T" + seqno, amount);
         return seqno;
     }
 
@@ -63,7 +63,7 @@ public class OrderServiceTests
 
     static DataTable Header(string orderNo)
     {
-        return Site.Db("select * from salesorder_header where soh_weborderno='" + orderNo + "'");
+        return Site.Db("select * from salesorder_header where soh_weborderno=@p0", orderNo);
     }
 
     static JObject Login(string type, string user, string password)
@@ -175,15 +175,15 @@ public class OrderServiceTests
         int bill1 = NewBill(1, 100m), bill2 = NewBill(2, 300m);
         string answer = Receipt(Bill(2, bill2, 300m, 120m) + "," + Bill(1, bill1, 100m, 40m));
         Assert.Equal("Saved: T" + bill2 + ",T" + bill1 + "; Failed: ; Error: ", answer);
-        DataTable r = Site.Db("select * from mob_appreceipt where map_refno like 'T" + bill2 + "~%'");
+        DataTable r = Site.Db("select * from mob_appreceipt where map_refno like @p0", "T" + bill2 + "~%");
         Assert.Equal(1, r.Rows.Count);
         Assert.Equal(2, Convert.ToInt32(r.Rows[0]["map_companyid"]));
         Assert.Equal(1004, Convert.ToInt32(r.Rows[0]["map_cus_code"]));
         Assert.Equal(120m, Convert.ToDecimal(r.Rows[0]["map_amount"]));
         Assert.Equal("MB", r.Rows[0]["map_source"].ToString());
-        Assert.Equal(40m, Convert.ToDecimal(Site.Db("select map_amount from mob_appreceipt where map_refno like 'T" + bill1 + "~%' and map_companyid=1").Rows[0][0]));
-        Assert.Equal(60m, Convert.ToDecimal(Site.Db("select osd_balance from outstanding_detail where osd_companycode=1 and osd_seqno=" + bill1).Rows[0][0]));
-        Assert.Equal(180m, Convert.ToDecimal(Site.Db("select osd_balance from outstanding_detail where osd_companycode=2 and osd_seqno=" + bill2).Rows[0][0]));
+        Assert.Equal(40m, Convert.ToDecimal(Site.Db("select map_amount from mob_appreceipt where map_refno like @p0 and map_companyid=1", "T" + bill1 + "~%").Rows[0][0]));
+        Assert.Equal(60m, Convert.ToDecimal(Site.Db("select osd_balance from outstanding_detail where osd_companycode=1 and osd_seqno=@p0", bill1).Rows[0][0]));
+        Assert.Equal(180m, Convert.ToDecimal(Site.Db("select osd_balance from outstanding_detail where osd_companycode=2 and osd_seqno=@p0", bill2).Rows[0][0]));
     }
 
     [Fact]
@@ -193,9 +193,9 @@ public class OrderServiceTests
         string info = Bill(2, bill, 200m, 50m);
         Assert.StartsWith("Saved: T" + bill + ";", Receipt(info));
         Assert.StartsWith("Saved: ; Failed: T" + bill + "; Error: Already received for the details", Receipt(info));
-        Assert.Equal(150m, Convert.ToDecimal(Site.Db("select osd_balance from outstanding_detail where osd_companycode=2 and osd_seqno=" + bill).Rows[0][0]));
+        Assert.Equal(150m, Convert.ToDecimal(Site.Db("select osd_balance from outstanding_detail where osd_companycode=2 and osd_seqno=@p0", bill).Rows[0][0]));
         Assert.Equal("Saved: ; Failed: T" + unknown + "; Error: Bill SB " + unknown + " of company 2 is not outstanding.", Receipt(Bill(2, unknown, 10m, 10m)));
-        Assert.Equal(0, Site.Db("select map_id from mob_appreceipt where map_refno like 'T" + unknown + "~%'").Rows.Count);
+        Assert.Equal(0, Site.Db("select map_id from mob_appreceipt where map_refno like @p0", "T" + unknown + "~%").Rows.Count);
         Assert.Equal("Saved: ; Failed: ; Error: Request Bill Info is empty", Receipt(""));
     }
 
@@ -205,16 +205,16 @@ public class OrderServiceTests
         int bill = NewBill(2, 200m);
         Receipt(Bill(2, bill, 200m, 10m), 1, "CHQ77", "05.12.26", "State Bank");
         Receipt(Bill(2, bill, 200m, 20m), 2, "4321", "", "Card Bank");
-        DataRow cheque = Site.Db("select * from mob_appreceipt where map_refno like 'T" + bill + "~200~10~%'").Rows[0];
+        DataRow cheque = Site.Db("select * from mob_appreceipt where map_refno like @p0", "T" + bill + "~200~10~%").Rows[0];
         Assert.Equal(1, Convert.ToInt32(cheque["map_paytype"]));
         Assert.Equal("CHQ77", cheque["map_chequeno"].ToString());
         Assert.Equal(new DateTime(2026, 12, 5), Convert.ToDateTime(cheque["map_chequedate"]));
         Assert.Equal("State Bank", cheque["map_bankname"].ToString());
-        DataRow card = Site.Db("select * from mob_appreceipt where map_refno like 'T" + bill + "~200~20~%'").Rows[0];
+        DataRow card = Site.Db("select * from mob_appreceipt where map_refno like @p0", "T" + bill + "~200~20~%").Rows[0];
         Assert.Equal(1, Convert.ToInt32(card["map_paytype"]));
         Assert.Equal(1, Convert.ToInt32(card["map_importno"]));
         Assert.Equal("4321", card["map_chequeno"].ToString());
-        Assert.Equal(170m, Convert.ToDecimal(Site.Db("select osd_balance from outstanding_detail where osd_companycode=2 and osd_seqno=" + bill).Rows[0][0]));
+        Assert.Equal(170m, Convert.ToDecimal(Site.Db("select osd_balance from outstanding_detail where osd_companycode=2 and osd_seqno=@p0", bill).Rows[0][0]));
     }
 
     [Fact]
@@ -227,7 +227,7 @@ public class OrderServiceTests
         DataRow h = Header(no).Rows.Cast<DataRow>().Single();
         long billno = Convert.ToInt64(h["soh_billno"]);
         Assert.True(billno > 1);
-        Assert.Equal(1, Site.Db("select soh_seqno from salesorder_header where soh_companyid=2 and soh_tranyear='2026-2027' and soh_billno=" + billno).Rows.Count);
+        Assert.Equal(1, Site.Db("select soh_seqno from salesorder_header where soh_companyid=2 and soh_tranyear='2026-2027' and soh_billno=@p0", billno).Rows.Count);
         Assert.Equal(0, Convert.ToInt32(h["soh_billmode"]));
         Assert.Equal(2, Convert.ToInt32(h["soh_companyid"]));
         Assert.Equal("2026-2027", h["soh_tranyear"].ToString());
@@ -235,7 +235,7 @@ public class OrderServiceTests
         Assert.Equal("R", h["soh_generatedby"].ToString());
         Assert.Equal(12, Convert.ToInt32(h["soh_userid"]));
         Assert.Equal(275.80m, Convert.ToDecimal(h["soh_amount"]));   // 2 x 95 + 12% and 5 x 12 + 5%
-        DataTable d = Site.Db("select * from salesorder_detail where sod_companyid=2 and sod_tranyear='2026-2027' and sod_seqno=" + h["soh_seqno"] + " order by sod_sno");
+        DataTable d = Site.Db("select * from salesorder_detail where sod_companyid=2 and sod_tranyear='2026-2027' and sod_seqno=@p0 order by sod_sno", h["soh_seqno"]);
         Assert.Equal(new[] { 105, 106 }, d.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["sod_prod_code"])));
         Assert.Equal(212.80m, Convert.ToDecimal(d.Rows[0]["sod_amount"]));
         Assert.Equal(12m, Convert.ToDecimal(d.Rows[0]["sod_taxpercent"]));
@@ -451,8 +451,8 @@ public class OrderServiceTests
     public void S24_LoginCredentialsChecking_refuses_unknown_inactive_user_and_wrong_password()
     {
         int code = Unique();
-        QueryExecuteObject.ExecuteQuery("insert into rep_master (rep_code, rep_name, rep_accesscompany, rep_web_username, rep_web_password, rep_web_active) values ("
-            + code + ", 'Left Rep', '1', 'left" + code + "', 'pw', false)");
+        Site.Db("insert into rep_master (rep_code, rep_name, rep_accesscompany, rep_web_username, rep_web_password, rep_web_active) values (@p0, 'Left Rep', '1', @p1, 'pw', false)",
+            code, "left" + code);
         Assert.Equal("User deactivated.", (string)Login("R", "left" + code, "pw")["message"]);
         Assert.Equal("Invalid password.", (string)Login("C", "citymed", "city12")["message"]);
         JObject unknown = Login("C", "nobody", "x");

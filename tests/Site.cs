@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -19,6 +20,7 @@ public static class Site
 {
     public const string Url = "http://127.0.0.1:8080/";
     public const string SessionCookie = "WOweborderSessionValue";
+    public const string Cart = "WOweborderCart";
 
     static HttpClient Client(CookieContainer cookies)
     {
@@ -49,17 +51,41 @@ public static class Site
         return JObject.Parse(Post("AutoCompleteService.asmx/" + method, args ?? new { }, cookies))["d"];
     }
 
-    public static DataTable Db(string sql)
+    /// <summary>The statement's first result set, on the site's database; the values go as parameters @p0, @p1, ...</summary>
+    public static DataTable Db(string sql, params object[] values)
     {
-        return QueryExecuteObject.dataTable(sql);
+        DataTable dt = new DataTable();
+        using (SqlConnection con = new SqlConnection(WebConfigINI.DatabaseConnetion(WebConfigINI.SectionName.WebOrderConnection)))
+        using (SqlCommand cmd = new SqlCommand(sql, con))
+        {
+            for (int i = 0; i < values.Length; i++)
+                cmd.Parameters.AddWithValue("@p" + i, values[i]);
+            new SqlDataAdapter(cmd).Fill(dt);
+        }
+        return dt;
     }
 
-    /// <summary>Cookies of a login, "UserID~uType~isactive", as Stockorder restores its session from them.</summary>
-    public static CookieContainer Login(string value)
+    /// <summary>Cookies of a login, "UserID~uType~isactive", as Stockorder restores its session from them, and the cart cookie when given.</summary>
+    public static CookieContainer Login(string value, string cart = null)
     {
         CookieContainer cookies = new CookieContainer();
         cookies.Add(new Uri(Url), new Cookie(SessionCookie, value));
+        if (cart != null)
+            SetCookie(cookies, Cart, cart);
         return cookies;
+    }
+
+    /// <summary>A cookie's value as the site wrote it; null when there is none.</summary>
+    public static string Cookie(CookieContainer cookies, string name)
+    {
+        Cookie c = cookies.GetCookies(new Uri(Url))[name];
+        return c == null ? null : HttpUtility.UrlDecode(c.Value);
+    }
+
+    /// <summary>The cart cookie's lines, {"C": code, "Q": quantity}.</summary>
+    public static JArray CartOf(CookieContainer cookies)
+    {
+        return JArray.Parse(Cookie(cookies, Cart));
     }
 
     /// <summary>Sets a cookie to a raw value as a page script does: CookieContainer.Add refuses the cart's JSON (commas), its Value setter doesn't.</summary>
@@ -138,8 +164,7 @@ public class BrowserPage
 
     public string Cookie(string name)
     {
-        Cookie c = Cookies.GetCookies(new Uri(Site.Url))[name];
-        return c == null ? null : HttpUtility.UrlDecode(c.Value);
+        return Site.Cookie(Cookies, name);
     }
 }
 

@@ -12,32 +12,22 @@ using Xunit;
 // writes it, and real postbacks of the page's own form.
 public class StockorderTests
 {
-    const string Cart = "WOweborderCart";
-
     static BrowserPage Open(string login, string cart = null)
     {
-        CookieContainer cookies = Site.Login(login);
-        if (cart != null)
-            Site.SetCookie(cookies, Cart, cart);
-        return new BrowserPage("Stockorder.aspx", cookies);
+        return new BrowserPage("Stockorder.aspx", Site.Login(login, cart));
     }
 
     // What the quantity box's script does: CookiesSave with the cart and the typed line, its answer into the cookie.
     static void Type(BrowserPage page, string code, int qty)
     {
         string item = "{\"C\":\"" + code + "\",\"Q\":" + qty + "}";
-        string cart = page.Cookie(Cart) ?? "";
-        Site.SetCookie(page.Cookies, Cart, (string)Site.Asmx("CookiesSave", new { productcode = code, qty = qty.ToString(), customername = "", cookiesvalues = cart + item })[0]);
+        string cart = page.Cookie(Site.Cart) ?? "";
+        Site.SetCookie(page.Cookies, Site.Cart, (string)Site.Asmx("CookiesSave", new { productcode = code, qty = qty.ToString(), customername = "", cookiesvalues = cart + item })[0]);
     }
 
     static string Text(string html, string id)
     {
         return Regex.Match(html, "id=\"" + id + "\"[^>]*>([^<]*)<").Groups[1].Value;
-    }
-
-    static JArray CartOf(BrowserPage page)
-    {
-        return JArray.Parse(page.Cookie(Cart));
     }
 
     [Fact]
@@ -97,7 +87,7 @@ public class StockorderTests
         BrowserPage page = Open("1001~C~True", "");
         Type(page, "106", qty);
         page.Post("btncart");
-        JToken line = Assert.Single(CartOf(page));
+        JToken line = Assert.Single(Site.CartOf(page.Cookies));
         Assert.Equal("106", (string)line["C"]);
         Assert.Equal(qty, (int)line["Q"]);
         Assert.Equal(qty.ToString(), Text(page.Html, "lblquantity"));
@@ -109,7 +99,7 @@ public class StockorderTests
         BrowserPage page = Open("1001~C~True", "[{\"C\":\"101\",\"Q\":3},{\"C\":\"106\",\"Q\":4}]");
         string link = Regex.Match(page.Html, "<td>106</td>.*?__doPostBack\\((?:'|&#39;)([^'&]+)", RegexOptions.Singleline).Groups[1].Value;
         page.Post(eventTarget: link);
-        Assert.Equal("101", (string)Assert.Single(CartOf(page))["C"]);
+        Assert.Equal("101", (string)Assert.Single(Site.CartOf(page.Cookies))["C"]);
         Assert.Equal("1", Text(page.Html, "lbltotalitems"));
     }
 
@@ -137,9 +127,9 @@ public class StockorderTests
         page.Post("btnsave");
         string billno = Regex.Match(Text(page.Html, "lblsaveinfomessage"), "^Order placed successfully. Your Order Number is (\\d+).$").Groups[1].Value;
         DataRow line = Assert.Single(Site.Db("select h.soh_customercode, h.soh_visittype, d.sod_prod_code, d.sod_qty from salesorder_header h join salesorder_detail d"
-            + " on d.sod_seqno=h.soh_seqno and d.sod_companyid=h.soh_companyid and d.sod_tranyear=h.soh_tranyear where h.soh_companyid=1 and h.soh_billno=" + long.Parse(billno)).Rows.Cast<DataRow>());
+            + " on d.sod_seqno=h.soh_seqno and d.sod_companyid=h.soh_companyid and d.sod_tranyear=h.soh_tranyear where h.soh_companyid=1 and h.soh_billno=@p0", long.Parse(billno)).Rows.Cast<DataRow>());
         Assert.Equal(new object[] { 1001, "W", 101, (decimal)qty }, new object[] { Convert.ToInt32(line[0]), line[1], Convert.ToInt32(line[2]), line[3] });
-        Assert.Equal("", page.Cookie(Cart));
+        Assert.Equal("", page.Cookie(Site.Cart));
     }
 
     [Fact]
@@ -157,7 +147,7 @@ public class StockorderTests
     {
         BrowserPage page = Open("1001~C~True", "[{\"C\":\"101\",\"Q\":3}]");
         page.Post("btndelete");
-        Assert.Equal("", page.Cookie(Cart));
+        Assert.Equal("", page.Cookie(Site.Cart));
         Assert.Contains("id=\"gvstockorder\"", page.Html);
     }
 }

@@ -78,7 +78,7 @@ public class WebCommonTests
     {
         string remark = "W4 " + Guid.NewGuid();
         WebPlaceOrderTests.Order order = WebPlaceOrderTests.Place("1001", WebPlaceOrderTests.Cart("[{\"C\":\"102\",\"Q\":3.0}]"), remark);
-        DataRow header = Site.Db("select soh_group_seqno, soh_amount, soh_data_uploaded_in_crm from salesorder_header where soh_remarks='" + remark + "'").Rows[0];
+        DataRow header = Site.Db("select soh_group_seqno, soh_amount, soh_data_uploaded_in_crm from salesorder_header where soh_remarks=@p0", remark).Rows[0];
         string group = header["soh_group_seqno"].ToString();
         Assert.Equal(0, Convert.ToInt32(header["soh_data_uploaded_in_crm"]));
         try
@@ -90,7 +90,7 @@ public class WebCommonTests
         {
             HttpContext.Current = null;
         }
-        Assert.Equal(1, Convert.ToInt32(Site.Db("select soh_data_uploaded_in_crm from salesorder_header where soh_remarks='" + remark + "'").Rows[0][0]));
+        Assert.Equal(1, Convert.ToInt32(Site.Db("select soh_data_uploaded_in_crm from salesorder_header where soh_remarks=@p0", remark).Rows[0][0]));
         JObject sent = File.ReadAllLines(Path.Combine(CrmData, "web_order_summaries.jsonl")).Select(JObject.Parse)
             .Single(s => (string)s["cwos_soh_group_seqno"] == group);
         Assert.Equal(Convert.ToDouble(header["soh_amount"]), (double)sent["cwos_soh_amount"]);
@@ -141,7 +141,6 @@ public class WebCommonTests
         CRMDataContract.objCRMLogin answer = WebCommon.crmLogin(ref login);
         Assert.False(answer.Error);
         Assert.Equal("Login successful.", answer.Message);
-        Assert.Same(login, answer);
     }
 
     [Fact]

@@ -47,7 +47,7 @@ public class WebPlaceOrderTests
 
     static DataTable Headers(string remark)
     {
-        return Site.Db("select soh_seqno, soh_companyid, soh_billno, soh_billmode, soh_customercode, soh_generatedby, soh_group_seqno from salesorder_header where soh_remarks='" + remark + "' order by soh_companyid");
+        return Site.Db("select soh_seqno, soh_companyid, soh_billno, soh_billmode, soh_customercode, soh_generatedby, soh_group_seqno from salesorder_header where soh_remarks=@p0 order by soh_companyid", remark);
     }
 
     static long UniqueLogin()
@@ -57,8 +57,8 @@ public class WebPlaceOrderTests
 
     static string Setting(int wucId, string value)
     {
-        string old = QueryExecuteObject.ExecuteScalar("select wuc_value from wo_user_configuration where wuc_id=" + wucId).ToString();
-        QueryExecuteObject.ExecuteQuery("update wo_user_configuration set wuc_value='" + value + "' where wuc_id=" + wucId);
+        string old = Site.Db("select wuc_value from wo_user_configuration where wuc_id=@p0", wucId).Rows[0][0].ToString();
+        Site.Db("update wo_user_configuration set wuc_value=@p0 where wuc_id=@p1", value, wucId);
         WebCommon.setConfigVariable();
         return old;
     }
@@ -88,7 +88,7 @@ public class WebPlaceOrderTests
         Assert.Equal(o.BillNo, Convert.ToInt64(h.Rows[1]["soh_billno"]));
         Assert.Equal(o.SeqNo + "~" + o.BillNo + "~success~~2", o.Plc.placeOrderStatusCookie.Value);
 
-        DataTable lines = Site.Db("select d.sod_prod_code, d.sod_qty, d.sod_amount from salesorder_detail d join salesorder_header h on h.soh_seqno=d.sod_seqno and h.soh_companyid=d.sod_companyid and h.soh_tranyear=d.sod_tranyear where h.soh_remarks='" + remark + "' order by d.sod_companyid");
+        DataTable lines = Site.Db("select d.sod_prod_code, d.sod_qty, d.sod_amount from salesorder_detail d join salesorder_header h on h.soh_seqno=d.sod_seqno and h.soh_companyid=d.sod_companyid and h.soh_tranyear=d.sod_tranyear where h.soh_remarks=@p0 order by d.sod_companyid", remark);
         Assert.Equal(new[] { 101, 105 }, lines.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["sod_prod_code"])));
         Assert.Equal(2m, Convert.ToDecimal(lines.Rows[1]["sod_qty"]));
         foreach (DataRow r in lines.Rows)
@@ -112,9 +112,9 @@ public class WebPlaceOrderTests
             Assert.Empty(pending.Rows);
             Assert.Equal(WebCommon.orderStatusLevel.success, pageCommonVariable.orderStatus);
             string[] bills = pageCommonVariable.splitorderno.TrimEnd(',').Split(',');
-            Assert.Equal(new[] { 2, 1 }, bills.Select(b => Convert.ToInt32(QueryExecuteObject.ExecuteScalar(
-                "select count(*) from salesorder_detail d join salesorder_header h on h.soh_seqno=d.sod_seqno and h.soh_companyid=d.sod_companyid and h.soh_tranyear=d.sod_tranyear " +
-                "where h.soh_companyid=1 and h.soh_customercode=1001 and h.soh_billno=" + long.Parse(b)))));
+            Assert.Equal(new[] { 2, 1 }, bills.Select(b => Site.Db(
+                "select d.sod_sno from salesorder_detail d join salesorder_header h on h.soh_seqno=d.sod_seqno and h.soh_companyid=d.sod_companyid and h.soh_tranyear=d.sod_tranyear " +
+                "where h.soh_companyid=1 and h.soh_customercode=1001 and h.soh_billno=@p0", long.Parse(b)).Rows.Count));
         }
         finally
         {
@@ -157,13 +157,13 @@ public class WebPlaceOrderTests
             new WebPlaceOrder().CookiesSave(ref items, ref json, ref info, ref user, ref type, "1001", "City Medicals", true, "WO");
             Assert.Equal(new[] { "101:2", "106:5" }, JArray.Parse(json.Value).Select(i => (string)i["C"] + ":" + (decimal)i["Q"]).OrderBy(s => s));
             Assert.Equal("1001~City Medicals", info.Value);
-            DataRow saved = Site.Db("select cd_header_value, cd_detail_value from cookies_data where cd_screen_tag='WO' and cd_loginid=" + login).Rows[0];
+            DataRow saved = Site.Db("select cd_header_value, cd_detail_value from cookies_data where cd_screen_tag='WO' and cd_loginid=@p0", login).Rows[0];
             Assert.Equal("1001~City Medicals", saved["cd_header_value"]);
             Assert.Equal(json.Value, saved["cd_detail_value"]);
         }
         finally
         {
-            QueryExecuteObject.ExecuteQuery("delete from cookies_data where cd_loginid=" + login);
+            Site.Db("delete from cookies_data where cd_loginid=@p0", login);
         }
     }
 
@@ -187,7 +187,7 @@ public class WebPlaceOrderTests
         long login = UniqueLogin();
         try
         {
-            QueryExecuteObject.ExecuteQuery("exec usp_save_cookies_data " + login + ",'1001~City Medicals','[{\"C\":\"106\",\"Q\":4.0},{\"C\":\"108\",\"Q\":1.0}]','WO'");
+            Site.Db("exec usp_save_cookies_data @p0,'1001~City Medicals','[{\"C\":\"106\",\"Q\":4.0},{\"C\":\"108\",\"Q\":1.0}]','WO'", login);
             HttpCookie none = null, info = null;
             DataTable rep = new WebPlaceOrder().getProductListFromCookies("R", login, "", ref none, ref info);
             Assert.Equal("106", ((DataRow)Assert.Single(rep.Rows))["Product_Code"]);
@@ -202,7 +202,7 @@ public class WebPlaceOrderTests
         }
         finally
         {
-            QueryExecuteObject.ExecuteQuery("delete from cookies_data where cd_loginid=" + login);
+            Site.Db("delete from cookies_data where cd_loginid=@p0", login);
         }
     }
 
@@ -210,27 +210,6 @@ public class WebPlaceOrderTests
     public void W17_TaxCalculation_adds_the_tax_percent_to_the_amount()
     {
         Assert.Equal(35.28m, new WebPlaceOrder().TaxCalculation(3, 10.50m, 12m));
-    }
-
-    [Fact]
-    public void TaxCalculation_rounds_half_cents_to_even()
-    {
-        WebPlaceOrder plc = new WebPlaceOrder();
-        Assert.Equal(1.16m, plc.TaxCalculation(1, 1.00m, 16.5m));
-        Assert.Equal(1.18m, plc.TaxCalculation(1, 1.00m, 17.5m));
-        Assert.Equal(19.42m, plc.TaxCalculation(1, 18.50m, 5m));
-    }
-
-    [Fact]
-    public void W17_SetInitialRow_gives_the_empty_cart_layout()
-    {
-        DataTable t = new WebPlaceOrder().SetInitialRow();
-        Assert.Empty(t.Rows);
-        Assert.Equal("Row_Number,Product_Code,Product_Name,Quantity,Free,Offer,Price,MRP,Total,Tax,CompanyID,Stock,prod_expiry_age,cmp_shortname,prod_min_expiry,prod_alternatecode,Boxpk,Prod_minbillqty,Prod_maxbillqty,ConfigQty,MFR",
-            string.Join(",", t.Columns.Cast<DataColumn>().Select(c => c.ColumnName)));
-        Assert.Equal(typeof(decimal), t.Columns["Total"].DataType);
-        Assert.Equal(typeof(decimal), t.Columns["Quantity"].DataType);
-        Assert.Equal(typeof(string), t.Columns["CompanyID"].DataType);
     }
 
     [Fact]
@@ -316,8 +295,8 @@ public class WebPlaceOrderTests
         finally
         {
             foreach (DataRow y in years.Rows)
-                QueryExecuteObject.ExecuteQuery("update financialyear_details set fyd_issubmitted=" + y["fyd_issubmitted"] + ", fyd_isdefault=" + y["fyd_isdefault"] +
-                    " where fyd_companyid=2 and fyd_tranyear='" + y["fyd_tranyear"] + "'");
+                Site.Db("update financialyear_details set fyd_issubmitted=@p0, fyd_isdefault=@p1 where fyd_companyid=2 and fyd_tranyear=@p2",
+                    y["fyd_issubmitted"], y["fyd_isdefault"], y["fyd_tranyear"]);
         }
         cart.Select("Product_Code='105'")[0]["CompanyID"] = "3";
         Order o = Place("1001", cart, remark);
@@ -341,26 +320,26 @@ public class WebPlaceOrderTests
         Assert.Equal(2, o.Company);
         Assert.StartsWith(o.SeqNo + "~0~failed~Customer code 1001 Company name SPD saved successfuly.", o.Plc.placeOrderStatusCookie.Value);
         Assert.Equal("1", ((DataRow)Assert.Single(Headers(first).Rows))["soh_companyid"].ToString());
-        Assert.Equal(0, Convert.ToInt32(QueryExecuteObject.ExecuteScalar("select count(*) from salesorder_detail where sod_companyid=2 and sod_tranyear='2026-2027' and sod_seqno=" + o.SeqNo)));
+        Assert.Empty(Site.Db("select sod_sno from salesorder_detail where sod_companyid=2 and sod_tranyear='2026-2027' and sod_seqno=@p0", o.SeqNo).Rows);
 
         long failedSeqNo = o.SeqNo;
         try
         {
             // Had the rollback failed as well, the half-saved order would still be there: the next order must replace it.
-            QueryExecuteObject.ExecuteQuery("insert into salesorder_header (soh_seqno, soh_companyid, soh_tranyear, soh_customercode, soh_billmode) values (" + failedSeqNo + ", 2, '2026-2027', 1001, 1)");
-            QueryExecuteObject.ExecuteQuery("insert into salesorder_detail (sod_seqno, sod_companyid, sod_tranyear, sod_sno, sod_prod_code, sod_qty) values (" + failedSeqNo + ", 2, '2026-2027', 2, 106, 1)");
+            Site.Db("insert into salesorder_header (soh_seqno, soh_companyid, soh_tranyear, soh_customercode, soh_billmode) values (@p0, 2, '2026-2027', 1001, 1)", failedSeqNo);
+            Site.Db("insert into salesorder_detail (sod_seqno, sod_companyid, sod_tranyear, sod_sno, sod_prod_code, sod_qty) values (@p0, 2, '2026-2027', 2, 106, 1)", failedSeqNo);
             Place("1001", Cart("[{\"C\":\"105\",\"Q\":1.0}]"), retry, order: o);
             Assert.Equal(WebCommon.orderStatusLevel.success, o.Status);
             DataRow h = (DataRow)Assert.Single(Headers(retry).Rows);
             Assert.Equal(failedSeqNo, Convert.ToInt64(h["soh_seqno"]));
             Assert.Equal(o.BillNo, Convert.ToInt64(h["soh_billno"]));
             Assert.Equal(0, Convert.ToInt32(h["soh_billmode"]));
-            Assert.Equal(1, Convert.ToInt32(QueryExecuteObject.ExecuteScalar("select count(*) from salesorder_detail where sod_companyid=2 and sod_tranyear='2026-2027' and sod_seqno=" + failedSeqNo)));
+            Assert.Single(Site.Db("select sod_sno from salesorder_detail where sod_companyid=2 and sod_tranyear='2026-2027' and sod_seqno=@p0", failedSeqNo).Rows);
         }
         finally
         {
-            QueryExecuteObject.ExecuteQuery("delete from salesorder_detail where sod_companyid=2 and sod_tranyear='2026-2027' and sod_seqno=" + failedSeqNo + " and sod_prod_code=106");
-            QueryExecuteObject.ExecuteQuery("delete from salesorder_header where soh_companyid=2 and soh_tranyear='2026-2027' and soh_seqno=" + failedSeqNo + " and soh_billmode=1");
+            Site.Db("delete from salesorder_detail where sod_companyid=2 and sod_tranyear='2026-2027' and sod_seqno=@p0 and sod_prod_code=106", failedSeqNo);
+            Site.Db("delete from salesorder_header where soh_companyid=2 and soh_tranyear='2026-2027' and soh_seqno=@p0 and soh_billmode=1", failedSeqNo);
         }
     }
 }

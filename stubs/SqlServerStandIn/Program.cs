@@ -14,7 +14,7 @@
 // "select * from dbo.name(args)", named parameters in PostgreSQL's named notation ("name" => value).
 // sp_configure, which starts the Excel upload's batches, answers with the error SQL Server gives when the login may
 // not change server settings. LIKE goes as ILIKE: SQL Server's default collation compares without regard to case.
-// What PostgreSQL is taught instead (text +, getdate(), datediff, isnull, int/text and bit/int comparisons) is in
+// What PostgreSQL is taught instead (text +, getdate(), datediff(minute), int/text and bit/int comparisons) is in
 // db/00_compat.sql.
 using System;
 using System.Collections.Generic;
