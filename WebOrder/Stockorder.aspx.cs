@@ -31,6 +31,10 @@ public partial class Stockorder : System.Web.UI.Page
         {
             Response.Redirect("Maintenance.aspx");
         }
+        if (Session["uType"] == null)
+        {
+            Response.Redirect("login.aspx");
+        }
 
         myCookie = new HttpCookie(cookiesNameSetting.cookieName);
         WebCommon.setConfigVariable();
@@ -98,12 +102,15 @@ public partial class Stockorder : System.Web.UI.Page
                 foreach (DataRow checkrow in newtable.Rows)
                 {
                     DataRow[] row1 = dt.Select("Product_code=" + checkrow["Product_code"]);
-                    row1[0]["Total"] = checkrow["Total"].ToString();
-                    row1[0]["Quantity"] = checkrow["Quantity"].ToString();
+                    if (row1.Length > 0)
+                    {
+                        row1[0]["Total"] = checkrow["Total"].ToString();
+                        row1[0]["Quantity"] = checkrow["Quantity"].ToString();
+                    }
                     dt.AcceptChanges();
                 }
                 CalculateOrderTotal(newtable);
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "FocusScript", "setTimeout(function(){buttonvisible('100');}, 100);", true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "ButtonVisibleScript", "setTimeout(function(){buttonvisible('100');}, 100);", true);
             }
             //to move the selected items to top of the grid
             DataRow[] itemsquery = dt.Select("Quantity<>''");
@@ -358,7 +365,7 @@ public partial class Stockorder : System.Web.UI.Page
                     _placeOrderStatusCookie = PlaceOrder.placeOrderStatusCookie;
                     Response.Cookies.Add(_placeOrderStatusCookie);
                 }
-                else if (placedOrderStatusDetails[2].ToLower().Equals("failed") && !placedOrderStatusDetails[3].Trim().Equals(""))
+                else if (placedOrderStatusDetails[2].ToLower().Equals("failed"))
                 {
                     stockorderpageCommonVariable.orderSeqNo = 0;
                     long.TryParse(placedOrderStatusDetails[0].ToString(), out stockorderpageCommonVariable.orderSeqNo);
