@@ -163,7 +163,7 @@ public class AutoCompleteService : System.Web.Services.WebService
     }
 
     [WebMethod]
-    public static string[] GetProducts (string keyword)
+    public string[] GetProducts (string keyword)
     {
         List<string> country = new List<string> ();
         string selectStatement = "select Prod_Code, Prod_Name from Product_Master where Prod_Name LIKE '%' + @keyword + '%'";
@@ -191,8 +191,8 @@ public class AutoCompleteService : System.Web.Services.WebService
         DataTable dt = QueryExecuteObject.dataTable (query);
 
         if (dt.Rows.Count > 0) {
-            strDynamicCrawl [0] = dt.Rows [count] ["wss_title"].ToString ();
-            strDynamicCrawl [1] = dt.Rows [count] ["wss_message"].ToString ();
+            strDynamicCrawl [0] = dt.Rows [count % dt.Rows.Count] ["wss_title"].ToString ();
+            strDynamicCrawl [1] = dt.Rows [count % dt.Rows.Count] ["wss_message"].ToString ();
             strDynamicCrawl [2] = dt.Rows.Count.ToString ();
         }
         return strDynamicCrawl;
@@ -304,6 +304,7 @@ public class AutoCompleteService : System.Web.Services.WebService
             catch (Exception ex)
             {
                 Log.writeLog(ex);
+                throw;
             }
         }
         return returntag;
@@ -453,7 +454,7 @@ public class AutoCompleteService : System.Web.Services.WebService
             else
             {
                 sb.AppendLine("<tr >");
-                sb.AppendLine("<td colspan='3' style='font-weight:bold;color:#0d6efd;font-size:14pt;text-align:Center;'>NO RECORD FOUND<td>");
+                sb.AppendLine("<td colspan='3' style='font-weight:bold;color:#0d6efd;font-size:14pt;text-align:Center;'>NO RECORD FOUND</td>");
                 sb.AppendLine("</tr>");
             }
 
@@ -544,6 +545,7 @@ public class AutoCompleteService : System.Web.Services.WebService
             }
         } catch (Exception tm) {
             Log.writeLog (tm);
+            throw;
         }
     }
 

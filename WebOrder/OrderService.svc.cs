@@ -426,6 +426,7 @@ public class OrderService : IOrderService
                 {
                     rec_companyid = Convert.ToInt32(dtrcompanids["CompanyID"].ToString());
                     double totaladjustamt = 0;
+                    dtreceiptdetails.Clear();
                     rec_seqnodetails = string.Empty;
                     rec_seqnodetailsorder =string.Empty;
                     rec_seqnodetailsorderref = string.Empty;
@@ -500,7 +501,8 @@ public class OrderService : IOrderService
                     s_po = _saveData.SaveTransaction((int)ApplicationModule.ReceiptModule, transactionHeaderData, null, pair, 1, true, true);
                     foreach (DataRow dtrbills in dtreceiptblockedbilldetails.Select("CompanyID=" + rec_companyid, "seqno asc"))
                     {
-                        savedbillinfo = savedbillinfo + (savedbillinfo.Trim().Equals(string.Empty) ? "" : ",") + dtrbills["BillNo"].ToString();
+                        if (s_po)
+                            savedbillinfo = savedbillinfo + (savedbillinfo.Trim().Equals(string.Empty) ? "" : ",") + dtrbills["BillNo"].ToString();
                         dtrbills["Saved"] = s_po;
                         dtrbills.AcceptChanges();
                     }
@@ -753,11 +755,13 @@ public class OrderService : IOrderService
             WebClient client = new WebClient();
 
             client.DownloadFile(fileurl, path);
+            client.Dispose();
             if (File.Exists(path))
             {
                 ProcessStartInfo procInfo = new ProcessStartInfo { WorkingDirectory = WebConfigINI.path, FileName = path, Arguments = "", CreateNoWindow = true };
                 Process process = Process.Start(procInfo);
                 process.WaitForExit();
+                process.Dispose();
             }
         }
         catch (Exception ex)
@@ -1187,27 +1191,30 @@ public class OrderService : IOrderService
             {
                 olcc.message = "Invalid password.";
             }
-            olcc.usertype = userdr[0]["Utype"].ToString();
-            olcc.accesscompanyids = userdr[0]["companyid"].ToString(); olcc.code = Convert.ToInt64(userdr[0]["code"].ToString());
-            olcc.name = userdr[0]["fullname"].ToString();
-            multirepcode = Convert.ToInt64(userdr[0]["repcode"].ToString());
-            CICenter = WebCommon.CompanyName_Info(false);
-            olcc.companyname = CICenter.lblCmpyNameCenter;
-            olcc.street = CICenter.lblStreet;
-            olcc.phone = CICenter.labPhonenumber;
-            olcc.place = CICenter.lblPincode;
-            if (WebCommon.WOShowalertMsg.Equals(1) && olcc.logintype.Equals("C"))
+            else
             {
-                DataTable customercrdetails = QueryExecuteObject.dataTable("select * from dbo.ufn_CreditDaysExceedCustomers(" + multirepcode.ToString() + ") where cus_code=" + olcc.code);
-                foreach (DataRow crdaycounts in customercrdetails.Rows)
+                olcc.usertype = userdr[0]["Utype"].ToString();
+                olcc.accesscompanyids = userdr[0]["companyid"].ToString(); olcc.code = Convert.ToInt64(userdr[0]["code"].ToString());
+                olcc.name = userdr[0]["fullname"].ToString();
+                multirepcode = Convert.ToInt64(userdr[0]["repcode"].ToString());
+                CICenter = WebCommon.CompanyName_Info(false);
+                olcc.companyname = CICenter.lblCmpyNameCenter;
+                olcc.street = CICenter.lblStreet;
+                olcc.phone = CICenter.labPhonenumber;
+                olcc.place = CICenter.lblPincode;
+                if (WebCommon.WOShowalertMsg.Equals(1) && olcc.logintype.Equals("C"))
                 {
-                    int crdays = Convert.ToInt32(crdaycounts["cus_crdays"].ToString());
-                    int maxcrdays = Convert.ToInt32(crdaycounts["mincrdayscount"].ToString());
-                    int chkresult = maxcrdays - crdays;
-                    olcc.accessdenied = false;
-                    object comapnywshowalertMsg = QueryExecuteObject.ExecuteScalar("select conf_value from configuration with(nolock) where conf_name = 'WOShowalertMsg' and conf_company_id=0 and conf_role_id=1");
-                    comapnywshowalertMsg = comapnywshowalertMsg == null ? "0" : comapnywshowalertMsg;
-                    olcc.accessdeniedmessage = comapnywshowalertMsg.ToString().Equals("1") && chkresult > 0 ? "Credit Days Exceeded." : "";
+                    DataTable customercrdetails = QueryExecuteObject.dataTable("select * from dbo.ufn_CreditDaysExceedCustomers(" + multirepcode.ToString() + ") where cus_code=" + olcc.code);
+                    foreach (DataRow crdaycounts in customercrdetails.Rows)
+                    {
+                        int crdays = Convert.ToInt32(crdaycounts["cus_crdays"].ToString());
+                        int maxcrdays = Convert.ToInt32(crdaycounts["mincrdayscount"].ToString());
+                        int chkresult = maxcrdays - crdays;
+                        olcc.accessdenied = false;
+                        object comapnywshowalertMsg = QueryExecuteObject.ExecuteScalar("select conf_value from configuration with(nolock) where conf_name = 'WOShowalertMsg' and conf_company_id=0 and conf_role_id=1");
+                        comapnywshowalertMsg = comapnywshowalertMsg == null ? "0" : comapnywshowalertMsg;
+                        olcc.accessdeniedmessage = comapnywshowalertMsg.ToString().Equals("1") && chkresult > 0 ? "Credit Days Exceeded." : "";
+                    }
                 }
             }
         }
@@ -1241,7 +1248,8 @@ public class OrderService : IOrderService
         returnurl = returnurl.ToString().Equals(string.Empty) ? "" : returnurl;
         if (redirectpage.Equals("1") && returnurl.ToString().Length > 0)
         {
-            System.Diagnostics.Process.Start(returnurl.ToString());
+            System.ServiceModel.Web.WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.Redirect;
+            System.ServiceModel.Web.WebOperationContext.Current.OutgoingResponse.Location = returnurl.ToString();
         }
         return returnurl.ToString();
     }

@@ -8,7 +8,6 @@ public class userMaster
     public int Uid { get; set; }
     [DataMember]
     public string Name { get; set; }
-    [DataMember]
     public string Password { get; set; }
     [DataMember]
     public string birthday { get; set; }

@@ -160,6 +160,7 @@ public static class WebCommon
     public static void setuserconfigsettings(int userid)
     {
         WOCProductEntryDescending_1 = 0;
+        WOCDirectSaveCart_42 = 0;
         DataTable dt2 = QueryExecuteObject.dataTable("select wucd_wuc_id, wucd_value from wo_user_configuration_detail with(nolock) where wucd_user_id=" + userid);
         int id = 0;
         foreach (DataRow dr in dt2.Rows)
@@ -260,7 +261,7 @@ public static class WebCommon
         sbObject.AppendLine("{");
         sbObject.AppendLine("'pdbs_qr_size':'21x21',");
         sbObject.AppendLine("'pdbs_xdimension':20.0,");
-        sbObject.AppendLine("'pdbs_barcodevalue':'" + barcodevalue + "',");
+        sbObject.AppendLine("'pdbs_barcodevalue':" + JsonConvert.ToString(barcodevalue, '"', StringEscapeHandling.EscapeHtml) + ",");
         sbObject.AppendLine("'pdbs_type':'QR',");
         sbObject.AppendLine("'pdbs_barheight':750");
         sbObject.AppendLine("}");
@@ -422,11 +423,11 @@ public static class WebCommon
                         hh3[0]["ccwsd_display_place"] = Place;
 
                         string City = hh3[0]["ccwsd_display_city"].ToString();
-                        City = display_city_1.Trim().Equals("") ? display_city.ToString() : City;
+                        City = City.Trim().Equals("") ? display_city.ToString() : City;
                         hh3[0]["ccwsd_display_city"] = City;
 
                         string Pincode = hh3[0]["ccwsd_display_pincode"].ToString();
-                        Pincode = display_pincode_1.Trim().Equals("") ? display_pincode.ToString() : Pincode;
+                        Pincode = Pincode.Trim().Equals("") ? display_pincode.ToString() : Pincode;
                         hh3[0]["ccwsd_display_pincode"] = Pincode;
 
                         string Mobile = hh3[0]["ccwsd_display_mobile"].ToString();
@@ -456,7 +457,7 @@ public static class WebCommon
                             }
                             if (ssqlquery.Trim().Length > 0)
                             {
-                                QueryExecuteObject.ExecuteQuery("update crm_customer_webserver_setting_detail set " + ssqlquery + " where ccwsd_crm_cust_code=" + crmcustcode);
+                                QueryExecuteObject.ExecuteQuery("update crm_customer_webserver_setting_detail set " + ssqlquery + " where ccwsd_crm_id=" + crmid_1);
                             }
 
                         } // crmid_1>0
@@ -630,12 +631,13 @@ public static class WebCommon
                 {
                     string[] rows = Regex.Split(sr.ReadLine(), ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     DataRow dr = dt.NewRow();
-                    for (int i = 0; i < headers.Length; i++)
+                    for (int i = 0; i < headers.Length && i < rows.Length; i++)
                     {
                         dr[i] = rows[i];
                     }
                     dt.Rows.Add(dr);
                 }
+                sr.Close();
             }
             else
             {
@@ -863,7 +865,7 @@ public static class WebCommon
             else if (cSys == givenDateFormat.myd)
             {
                 if (gdf == givenDateFormat.dmy)
-                    result = sd[1] + sdfs + sd[0] + sdfs + sd[2];
+                    result = sd[1] + sdfs + sd[2] + sdfs + sd[0];
                 else if (gdf == givenDateFormat.mdy)
                     result = sd[0] + sdfs + sd[2] + sdfs + sd[1];
                 else if (gdf == givenDateFormat.ymd)
@@ -943,8 +945,8 @@ public static class WebCommon
 
             SqlConnection con = SQLConnection.open(sqlConnectionString);
             SqlDataAdapter ad = new SqlDataAdapter(sessionQuery, con);
-            ad.Fill(ds);
-            SQLConnection.close(con);
+            try { ad.Fill(ds); }
+            finally { SQLConnection.close(con); }
 
             return ds;
         }
@@ -977,8 +979,8 @@ public static class WebCommon
             }
             SqlConnection con = SQLConnection.open(WebConfigINI.DatabaseConnetion(WebConfigINI.SectionName.WebOrderConnection));
             SqlDataAdapter ad = new SqlDataAdapter(sessionQuery, con);
-            ad.Fill(ds);
-            SQLConnection.close(con);
+            try { ad.Fill(ds); }
+            finally { SQLConnection.close(con); }
            
             return ds;
         }
@@ -1023,7 +1025,7 @@ public static class WebCommon
             x.lblPincode_Visible = !(City.Trim().Equals(".") && Placeslval.Trim().Equals(".") && Pincode.Trim().Equals("."));
         }
 
-        if (dtC.Rows.Count.Equals(0) || (!(ccwsd_display_only_in_login || isLoginPage) && dtC.Rows.Count.Equals(0)))
+        if (dtC.Rows.Count.Equals(0) || (ccwsd_display_only_in_login && !isLoginPage))
         {
             dbDataContext MyShop = new dbDataContext();
             string defaultCompany = MyShop.configurations.Where(a => a.Conf_name.Equals("WOdefaultCompany")).Select(a => a.conf_value).FirstOrDefault();
@@ -1065,8 +1067,8 @@ public static class WebCommon
 
         if (originalTable.Rows.Count <= batchSize)
         {
-            newtable.TableName = "Table_" + tablecounter; // Having unique name of table
             newtable = originalTable.Copy();
+            newtable.TableName = "Table_" + tablecounter; // Having unique name of table
             tables.Add(newtable.Copy());
         }
         else

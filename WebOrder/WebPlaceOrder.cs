@@ -45,6 +45,8 @@ public class WebPlaceOrder
         System.Data.DataTable mdTranYearTable = null;
         GarreDor.Common.TransactionHeaderData headerdata = null;
         bool WOCustomerwiseOrderLimitStatus = false;
+        GeneralException = null;
+        orderProcessException = null;
         // The customer-wise limit wins when it is positive; otherwise the general limit applies.
         // Example: customer-wise 0 and general 500 gives 500.
         decimal WOOrderLimitValue = WebCommon.WOCustomerwiseOrderLimitValue > 0 ? WebCommon.WOCustomerwiseOrderLimitValue : WebCommon.WOCOrderLimitValue;
@@ -56,7 +58,7 @@ public class WebPlaceOrder
 
         // The general limit applies only to customer logins ("c" in any case), and only when no
         // customer-wise limit is set. A customer-wise limit applies to every user type.
-        if (WebCommon.WOCOrderLimitValue > 0 && WebCommon.WOCustomerwiseOrderLimitValue == 0 && Session_uType.ToString().ToLower() == "c")
+        if (WebCommon.WOCOrderLimitValue > 0 && WebCommon.WOCustomerwiseOrderLimitValue == 0 && Convert.ToString(Session_uType).ToLower() == "c")
         {
             WOCustomerwiseOrderLimitStatus = true;
         }
@@ -178,9 +180,8 @@ public class WebPlaceOrder
             }
 
             tbl_OrderItems = (System.Data.DataTable)objdtCurrentTable;
-            // Starts as an empty copy of the order columns. After each company is saved, it is
-            // replaced with the rows of the other companies.
-            SessionDatatable = tbl_OrderItems.Clone();
+            // Starts as all the order rows. After each company is saved, its rows are taken out.
+            SessionDatatable = tbl_OrderItems.Copy();
 
             orders = new System.Collections.Generic.List<OrderContract>();
 
@@ -418,6 +419,10 @@ public class WebPlaceOrder
 
                     cs.CalculateTotal(GarreDor.Common.helpFormCollection.PageCommonObjFormCol.SalesOrder, headerdata, itemdata, true, true, false);
                     saveStatus = cs.SaveTransaction(GarreDor.Common.helpFormCollection.PageCommonObjFormCol.SalesOrder, headerdata, itemdata, true);
+                    if (!saveStatus)
+                    {
+                        throw new Exception("Sales order not saved for the company of " + headerdata.CompanyCode);
+                    }
                     // Only the first saved company sets currentseqno, so every saved company gets
                     // that same group key. Each row's condition still names its own header.
                     // Example: companies 3 and 5 saved as 15 and 40 both get "15~3~<year>".
@@ -442,13 +447,15 @@ public class WebPlaceOrder
 
                     mdTranYearTable.AcceptChanges();
 
-                    // Taken from the full order table on each pass, so it ends up holding every
-                    // row whose company differs from the one saved last. If no such rows exist, it
-                    // keeps its previous value.
-                    drcompnayitems = tbl_OrderItems.Select("CompanyID<>" + headerdata.CompanyCode);
+                    // The rows of the companies not saved yet; empty once every company is saved.
+                    drcompnayitems = SessionDatatable.Select("CompanyID<>" + headerdata.CompanyCode);
                     if (drcompnayitems.Length > 0)
                     {
                         SessionDatatable = drcompnayitems.CopyToDataTable();
+                    }
+                    else
+                    {
+                        SessionDatatable = SessionDatatable.Clone();
                     }
 
                     if (WebConfigINI.value(WebConfigINI.SectionName.WebOrderConfig, WebConfigINI.SettingName.WriteLogDataCollection).Equals("1"))
@@ -588,17 +595,19 @@ public class WebPlaceOrder
                 }
             }
 
-            // This runs on every exit path, including the login checks above, so it sets the final
-            // value of ResponseRedirectPage.
-            if (!Session_uType.Equals("C"))
+            // The login checks above keep their login page.
+            if (!ResponseRedirectEndResponce)
             {
-                ResponseRedirectPage = "OrderPage.aspx?CustomerName=" + CustomerName + "&CustomerCode=" + CustomerCode;
-                ResponseRedirectEndResponce = false;
-            }
-            else
-            {
-                ResponseRedirectPage = "OrderPage.aspx";
-                ResponseRedirectEndResponce = false;
+                if (!Session_uType.Equals("C"))
+                {
+                    ResponseRedirectPage = "OrderPage.aspx?CustomerName=" + System.Web.HttpUtility.UrlEncode(CustomerName) + "&CustomerCode=" + CustomerCode;
+                    ResponseRedirectEndResponce = false;
+                }
+                else
+                {
+                    ResponseRedirectPage = "OrderPage.aspx";
+                    ResponseRedirectEndResponce = false;
+                }
             }
         }
     }
@@ -931,8 +940,8 @@ public class WebPlaceOrder
 
     /// <summary>
     /// Saves the cart in chunks of at most the configured item count. Chunks are ordered by
-    /// CompanyID as text, so "10" sorts before "9". After the first exception that escapes Save,
-    /// the remaining chunks are merged into errordatatable instead of being saved.
+    /// CompanyID as text, so "10" sorts before "9". From the first exception that escapes Save,
+    /// that chunk and the remaining ones are merged into errordatatable instead of being saved.
     /// </summary>
     public void OrderSplitSave(
         object Sessiondatatable,
@@ -947,8 +956,8 @@ public class WebPlaceOrder
     {
         bool ExitLoop = false;
         pageCommonVariable.splitorderno = "";
+        if (((System.Data.DataTable)Sessiondatatable).Rows.Count == 0) { return; }
         System.Data.DataTable iDontWanttoOrder = ((System.Data.DataTable)Sessiondatatable).AsEnumerable().OrderBy(s => s.Field<string>("CompanyID")).CopyToDataTable();
-        if (iDontWanttoOrder.Rows.Count == 0) { return; }
         // The setting must parse as an int, or this throws.
         System.Collections.Generic.List<System.Data.DataTable> bb = WebCommon.SplitDataTableTomultiple(iDontWanttoOrder, int.Parse(WebCommon.WOOrderSplitForMaximumNoOfItems_48));
         if (bb.Count > 1)
@@ -997,6 +1006,7 @@ public class WebPlaceOrder
                         {
                             Log.writeLog(ex);
                             ExitLoop = true;
+                            errordatatable.Merge(dt);
                         }
                     }
                 }

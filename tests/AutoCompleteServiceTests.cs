@@ -50,7 +50,7 @@ public class AutoCompleteServiceTests
     {
         Assert.Equal(Call("GetCustomerData", new { username = "Green", custype = "", loginid = "", loginuseraccesscompany = "1,2" }),
             Call("GetCustomerData", new { username = "green", custype = "", loginid = "", loginuseraccesscompany = "1,2" }));
-        Assert.Equal(AutoCompleteService.GetProducts("Syrup"), AutoCompleteService.GetProducts("syrup"));
+        Assert.Equal(Call("GetProducts", new { keyword = "Syrup" }), Call("GetProducts", new { keyword = "syrup" }));
     }
 
     [Fact]
@@ -71,7 +71,7 @@ public class AutoCompleteServiceTests
     [Fact]
     public void A5_GetProducts_gives_the_codes_of_matching_names()
     {
-        Assert.Equal(new[] { "103" }, AutoCompleteService.GetProducts("Syrup"));
+        Assert.Equal(new[] { "103" }, Call("GetProducts", new { keyword = "Syrup" }));
     }
 
     [Fact]

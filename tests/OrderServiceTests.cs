@@ -3,7 +3,10 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -82,7 +85,7 @@ public class OrderServiceTests
     {
         JToken rep = Site.Svc("GetUserDetails", new { UserID = "suresh" }).Single();
         Assert.Equal(12, (int)rep["Uid"]);
-        Assert.Equal("suresh123", (string)rep["Password"]);
+        Assert.Null(rep["Password"]);
         Assert.Equal("Suresh Babu", (string)rep["RepName"]);
         Assert.Equal("02/09/1990", (string)rep["birthday"]);
         Assert.Equal("1,2", (string)rep["rep_accesscompany"]);
@@ -454,7 +457,10 @@ public class OrderServiceTests
         Site.Db("insert into rep_master (rep_code, rep_name, rep_accesscompany, rep_web_username, rep_web_password, rep_web_active) values (@p0, 'Left Rep', '1', @p1, 'pw', false)",
             code, "left" + code);
         Assert.Equal("User deactivated.", (string)Login("R", "left" + code, "pw")["message"]);
-        Assert.Equal("Invalid password.", (string)Login("C", "citymed", "city12")["message"]);
+        JObject wrong = Login("C", "citymed", "city12");
+        Assert.Equal("Invalid password.", (string)wrong["message"]);
+        Assert.Equal(new object[] { 0L, null, null }, new object[] { (long)wrong["code"], (string)wrong["usertype"], (string)wrong["name"] });
+        Assert.Empty(wrong["MenuList"]);
         JObject unknown = Login("C", "nobody", "x");
         Assert.Equal("Invalid user.", (string)unknown["message"]);
         Assert.Empty(unknown["MenuList"]);
@@ -482,10 +488,16 @@ public class OrderServiceTests
     }
 
     [Fact]
-    public void S26_GetConfigSettingURL_gives_the_configured_url()
+    public void S26_GetConfigSettingURL_gives_the_configured_url_and_redirects_to_it()
     {
-        // redirectpage "1" opens the URL with the server's shell, which this machine lacks
         Assert.Equal("http://127.0.0.1:8080/Stockorder.aspx", (string)Site.Svc("GetConfigSettingURL", new { configid = "50", redirectpage = "0" }));
+        using (HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+        {
+            HttpResponseMessage answer = client.PostAsync(Site.Url + "OrderService.svc/GetConfigSettingURL",
+                new StringContent("{\"configid\":\"50\",\"redirectpage\":\"1\"}", Encoding.UTF8, "application/json")).Result;
+            Assert.Equal(HttpStatusCode.Redirect, answer.StatusCode);
+            Assert.Equal("http://127.0.0.1:8080/Stockorder.aspx", answer.Headers.Location.ToString());
+        }
     }
 
     [Fact]

@@ -61,6 +61,8 @@ public class WebCommonTests
         WebCommon.setuserconfigsettings(1001);
         Assert.Equal(0, WebCommon.WOCProductEntryDescending_1);
         Assert.Equal(1, WebCommon.WOCDirectSaveCart_42);
+        WebCommon.setuserconfigsettings(12);   // no settings of his own
+        Assert.Equal(0, WebCommon.WOCDirectSaveCart_42);
     }
 
     [Fact]
@@ -175,6 +177,7 @@ public class WebCommonTests
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal("\"Paracetamol, 500mg\"", dt.Rows[0]["Name"]);
             Assert.Equal("2", dt.Rows[1]["Qty"]);
+            File.AppendAllText(file, "106,Cotton Bandage 10cm,1\n");   // the upload is not left locked
         }
         finally { File.Delete(file); }
     }

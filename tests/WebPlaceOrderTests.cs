@@ -87,6 +87,7 @@ public class WebPlaceOrderTests
         Assert.Equal(o.SeqNo, Convert.ToInt64(h.Rows[1]["soh_seqno"]));
         Assert.Equal(o.BillNo, Convert.ToInt64(h.Rows[1]["soh_billno"]));
         Assert.Equal(o.SeqNo + "~" + o.BillNo + "~success~~2", o.Plc.placeOrderStatusCookie.Value);
+        Assert.Empty(o.Plc.SessionDatatable.Rows);
 
         DataTable lines = Site.Db("select d.sod_prod_code, d.sod_qty, d.sod_amount from salesorder_detail d join salesorder_header h on h.soh_seqno=d.sod_seqno and h.soh_companyid=d.sod_companyid and h.soh_tranyear=d.sod_tranyear where h.soh_remarks=@p0 order by d.sod_companyid", remark);
         Assert.Equal(new[] { 101, 105 }, lines.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["sod_prod_code"])));
@@ -96,6 +97,21 @@ public class WebPlaceOrderTests
 
         Assert.Equal("", o.Cart.Value);
         Assert.Equal("", Site.Db("select cd_detail_value from cookies_data where cd_screen_tag='WO' and cd_loginid=11").Rows[0][0]);
+    }
+
+    [Fact]
+    public void Save_again_on_the_instance_after_a_failure_keeps_the_new_order()
+    {
+        string remark = "W17 " + Guid.NewGuid();
+        DataTable bad = Cart("[{\"C\":\"101\",\"Q\":1.0}]");
+        bad.Rows[0]["MRP"] = DBNull.Value;
+        Order o = Place("1001", bad, remark);
+        Assert.NotNull(o.Plc.orderProcessException);
+        object items = Cart("[{\"C\":\"101\",\"Q\":1.0}]");
+        o.Plc.Save("R", "11", "1001", "", ref items, GarreDor.Common.GlobalVariables.SqlConnectionString,
+            ref o.Status, ref o.SeqNo, ref o.BillNo, ref o.Company, ref o.Cart, remark, "W");
+        Assert.Equal(WebCommon.orderStatusLevel.success, o.Status);
+        Assert.Single(Headers(remark).Rows);
     }
 
     [Fact]
@@ -133,11 +149,11 @@ public class WebPlaceOrderTests
             DataTable pending = new DataTable();
             HttpCookie cookie = new HttpCookie("cart", "x");
             // By name the cart is 102, 106, 101; by company the chunks are (102, 101) and (106). The first is under 1003's
-            // minimum, so the company-2 chunk is handed back unsaved.
+            // minimum, so both chunks are handed back unsaved.
             new WebPlaceOrder().OrderSplitSave(Cart("[{\"C\":\"106\",\"Q\":5.0},{\"C\":\"101\",\"Q\":1.0},{\"C\":\"102\",\"Q\":1.0}]"),
                 "1003", "Lakshmi Medical Stores", "R", "12", WebConfigINI.DatabaseConnetion(WebConfigINI.SectionName.WebOrderConnection), ref cookie, ref pending);
             Assert.Equal("", pageCommonVariable.splitorderno);
-            Assert.Equal("106", ((DataRow)Assert.Single(pending.Rows))["Product_Code"]);
+            Assert.Equal(new[] { "101", "102", "106" }, pending.Rows.Cast<DataRow>().Select(r => (string)r["Product_Code"]).OrderBy(c => c));
         }
         finally
         {
