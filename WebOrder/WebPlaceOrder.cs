@@ -16,7 +16,7 @@ public class WebPlaceOrder
 	/// </summary>
 	public Exception GeneralException;
 	public bool ResponseRedirectEndResponce;
-	public System.Data.DataTable SessionDatatable;
+	public DataTable SessionDatatable;
 	/// <summary>
 	/// Set only for failures not already stored in GeneralException. When it is set, Save deletes
 	/// the last company's partly saved order and writes a failed status.
@@ -42,7 +42,7 @@ public class WebPlaceOrder
         string visittype
     )
     {
-        System.Data.DataTable mdTranYearTable = null;
+        DataTable mdTranYearTable = null;
         GarreDor.Common.TransactionHeaderData headerdata = null;
         bool WOCustomerwiseOrderLimitStatus = false;
         GeneralException = null;
@@ -67,7 +67,7 @@ public class WebPlaceOrder
         // no status cookie is written.
         if (WOCustomerwiseOrderLimitStatus)
         {
-            System.Data.DataTable dt_orderItems = (System.Data.DataTable)objdtCurrentTable;
+            DataTable dt_orderItems = (DataTable)objdtCurrentTable;
 
             decimal TotalAmount = dt_orderItems.AsEnumerable().Select(s => s.Field<decimal>("Total")).Sum();
             if (TotalAmount < WOOrderLimitValue)
@@ -83,42 +83,40 @@ public class WebPlaceOrder
         string uType = Session_uType == null ? "" : Session_uType.ToString();
         string Session_UserID = Sessiion_UserID == null ? "" : Sessiion_UserID.ToString();
         sqlconnection = sqlconnection == null ? "" : sqlconnection;
-        System.Data.DataTable tbl_OrderItems;
-        string generatedBy, tmpUserid;
-        Int32 tmpUserid_1;
-        System.Collections.Generic.List<OrderContract> orders;
-        System.Data.DataRow[] tmpdatarows;
-        int tmpValue;
-        int tmpInt;
+        DataTable tbl_OrderItems;
+        string generatedBy;
+        int userId;
+        List<OrderContract> orders;
+        DataRow[] sortedRows;
+        int customerCodeValue;
+        int expiryAge;
         dbDataContext db;
-        System.Linq.IQueryable<Product_Master> productMasterIquerable;
+        IQueryable<Product_Master> productMasterIquerable;
         string mdTranCompanies;
-        System.Collections.Generic.List<System.Collections.Generic.List<OrderContract>> OrderdataList;
+        List<List<OrderContract>> OrderdataList;
         GarreDor.Common.SaveData cs = null;
         object mdTranYear;
-        System.Data.DataRow[] companyRows;
+        DataRow[] companyRows;
         object value;
         bool saveStatus;
-        int tmpCount;
+        int serialNo;
         string currentseqno;
         System.Collections.ObjectModel.ObservableCollection<GarreDor.Common.TransactionData> itemdata;
         long pSeqNo;
         string loggeditem, logheader;
-        System.Data.DataRow[] mrow;
+        DataRow[] mrow;
         string mdTranCompanyCondition;
-        System.Data.DataRow[] orderdatas;
-        string curseqno;
+        DataRow[] orderdatas;
         string newmdTranCompanyCondition;
         GarreDor.Common.TransactionData itemdatarow;
         string fieldsandvalue;
         string fieldsandvalue_header;
-        System.Data.DataRow[] drcompnayitems;
+        DataRow[] remainingItems;
         string sqlstate;
-        System.Collections.Generic.List<string> SQLConfig;
+        List<string> SQLConfig;
         try
         {
-            tmpValue = sqlconnection.Trim().Length;
-            if (tmpValue.Equals(0))
+            if (sqlconnection.Trim().Length.Equals(0))
             {
                 ResponseRedirectPage = "login.aspx";
                 ResponseRedirectEndResponce = true;
@@ -126,8 +124,7 @@ public class WebPlaceOrder
                 throw GeneralException;
             }
 
-            tmpValue = uType.Trim().Length;
-            if (tmpValue.Equals(0))
+            if (uType.Trim().Length.Equals(0))
             {
                 ResponseRedirectPage = "login.aspx";
                 ResponseRedirectEndResponce = true;
@@ -135,8 +132,7 @@ public class WebPlaceOrder
                 throw GeneralException;
             }
 
-            tmpValue = Session_UserID.Trim().Length;
-            if (tmpValue.Equals(0))
+            if (Session_UserID.Trim().Length.Equals(0))
             {
                 ResponseRedirectPage = "login.aspx";
                 ResponseRedirectEndResponce = true;
@@ -150,12 +146,10 @@ public class WebPlaceOrder
                 throw GeneralException;
             }
 
-            // tmpValue keeps the parsed customer code until the order loop copies it into
-            // CustomerCode, so nothing in between may reuse it. A non-numeric code parses to 0 and
-            // is rejected.
-            tmpValue = 0;
-            int.TryParse(CustomerCode, out tmpValue);
-            if (tmpValue.Equals(0))
+            // A non-numeric code parses to 0 and is rejected.
+            customerCodeValue = 0;
+            int.TryParse(CustomerCode, out customerCodeValue);
+            if (customerCodeValue.Equals(0))
             {
                 // This compares against an exact, case-sensitive "C", unlike the limit check
                 // above.
@@ -179,32 +173,30 @@ public class WebPlaceOrder
                 throw GeneralException;
             }
 
-            tbl_OrderItems = (System.Data.DataTable)objdtCurrentTable;
+            tbl_OrderItems = (DataTable)objdtCurrentTable;
             // Starts as all the order rows. After each company is saved, its rows are taken out.
             SessionDatatable = tbl_OrderItems.Copy();
 
-            orders = new System.Collections.Generic.List<OrderContract>();
+            orders = new List<OrderContract>();
 
             generatedBy = uType;
             // Every user type other than "C" is recorded as generated by "R".
             if (generatedBy != "C") { generatedBy = "R"; }
-            tmpUserid = Session_UserID;
-            tmpUserid_1 = System.Convert.ToInt32(tmpUserid);
-            orders = new System.Collections.Generic.List<OrderContract>();
+            userId = Convert.ToInt32(Session_UserID);
 
             // Sorting by company makes the groups built below come out in ascending company order,
             // because GroupBy keeps first-appearance order.
-            tmpdatarows = tbl_OrderItems.Select("", "companyid");
-            foreach (System.Data.DataRow dr in tmpdatarows)
+            sortedRows = tbl_OrderItems.Select("", "companyid");
+            foreach (DataRow dr in sortedRows)
             {
                 // Both settings must be on. An age at or below the limit rejects the whole order.
                 // An age that does not parse counts as 0, so it is rejected too. Example: with a
                 // limit of 90, age 90 fails and 91 passes.
                 if (WebCommon.AllowExpiryDaysSA > 0 && WebCommon.WODontAllowdExpiryItem.Equals(1))
                 {
-                    tmpInt = 0;
-                    int.TryParse(dr["prod_expiry_age"].ToString(), out tmpInt);
-                    if (tmpInt <= WebCommon.AllowExpiryDaysSA)
+                    expiryAge = 0;
+                    int.TryParse(dr["prod_expiry_age"].ToString(), out expiryAge);
+                    if (expiryAge <= WebCommon.AllowExpiryDaysSA)
                     {
                         GeneralException = new Exception("Expiry product not allowed. Please delete and try again.");
                         throw GeneralException;
@@ -214,18 +206,18 @@ public class WebPlaceOrder
                 OrderContract order = new OrderContract();
                 order.BillNo = 0;
                 order.Custcompanyid = 0;
-                order.CustomerCode = tmpValue;
+                order.CustomerCode = customerCodeValue;
                 order.OrderDate = DateTime.Now.ToString();
-                order.OrderCount = System.Convert.ToInt32(dr["Quantity"]);
+                order.OrderCount = Convert.ToInt32(dr["Quantity"]);
                 // OrderNo carries the free quantity, which is later copied to the item's Free. An
                 // empty Free gives 0.
-                order.OrderNo = string.IsNullOrEmpty(dr["Free"].ToString()) ? 0 : System.Convert.ToInt32(dr["Free"]);
+                order.OrderNo = string.IsNullOrEmpty(dr["Free"].ToString()) ? 0 : Convert.ToInt32(dr["Free"]);
                 order.OrderRemark = OrderRemark;
-                order.ProductCode = System.Convert.ToInt32(dr["Product_Code"]);
-                order.ProductMRP = System.Convert.ToDouble(dr["MRP"]);
-                order.ProductSaleRate = System.Convert.ToDouble(dr["Price"]);
-                order.prodcompanyid = System.Convert.ToInt32(dr["CompanyID"]);
-                order.UserId = tmpUserid_1;
+                order.ProductCode = Convert.ToInt32(dr["Product_Code"]);
+                order.ProductMRP = Convert.ToDouble(dr["MRP"]);
+                order.ProductSaleRate = Convert.ToDouble(dr["Price"]);
+                order.prodcompanyid = Convert.ToInt32(dr["CompanyID"]);
+                order.UserId = userId;
                 order.Visittype = visittype;
                 order.GeneratedBy = generatedBy;
 
@@ -275,7 +267,7 @@ public class WebPlaceOrder
             mdTranYear = mdTranYearTable.Compute("max(fyd_tranyear)", string.Empty);
 
             // check financial year for all company code which is entered order
-            foreach (System.Collections.Generic.List<OrderContract> rec in OrderdataList)
+            foreach (List<OrderContract> rec in OrderdataList)
             {
                 // Failures here go to GeneralException, so the outer catch keeps them there and
                 // nothing is rolled back. No company has been saved at this point.
@@ -283,15 +275,13 @@ public class WebPlaceOrder
                 {
 
                     companyRows = mdTranYearTable.Select("fyd_companyid=" + rec[0].prodcompanyid);
-                    tmpValue = companyRows.Length;
-                    if (tmpValue.Equals(0))
+                    if (companyRows.Length.Equals(0))
                     {
                         throw new Exception("Transaction year not found for the company of " + rec[0].prodcompanyid);
                     }
 
                     value = companyRows[0]["fyd_tranyear"].ToString();
-                    tmpValue = value.ToString().Trim().Length;
-                    if (tmpValue.Equals(0))
+                    if (value.ToString().Trim().Length.Equals(0))
                     {
                         throw new Exception("Getting transaction year is empty for the company of " + rec[0].prodcompanyid);
                     }
@@ -305,7 +295,7 @@ public class WebPlaceOrder
                         );
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     GeneralException = ex;
                     throw ex;
@@ -313,14 +303,12 @@ public class WebPlaceOrder
             }
 
             saveStatus = true;
-            tmpCount = 0;
             currentseqno = "";
-            SQLConfig = new System.Collections.Generic.List<string>();
-            foreach (System.Collections.Generic.List<OrderContract> rec in OrderdataList)
+            foreach (List<OrderContract> rec in OrderdataList)
             {
-                int ComanyID = rec[0].prodcompanyid;
+                int CompanyID = rec[0].prodcompanyid;
                 // Serial numbers restart at 1 for each company's order.
-                tmpCount = 0;
+                serialNo = 0;
                 headerdata = new GarreDor.Common.TransactionHeaderData();
                 itemdata = new System.Collections.ObjectModel.ObservableCollection<GarreDor.Common.TransactionData>();
                 cs = null;
@@ -332,7 +320,7 @@ public class WebPlaceOrder
                 if (
                     pageCommonVariable_orderStatus == WebCommon.orderStatusLevel.failed &&
                     pageCommonVariable_orderSeqNo > 0 &&
-                    pageCommonVariable_companyid.Equals(ComanyID)
+                    pageCommonVariable_companyid.Equals(CompanyID)
                 )
                 {
                     pSeqNo = pageCommonVariable_orderSeqNo;
@@ -356,14 +344,14 @@ public class WebPlaceOrder
                 headerdata.Seqno = pSeqNo;
                 foreach (OrderContract order in rec)
                 {
-                    tmpCount++;
+                    serialNo++;
                     itemdatarow = new GarreDor.Common.TransactionData();
                     GarreDor.Common.GlobalVariables.companyCode = order.prodcompanyid;
                     // Reset per item and taken from the last matching year row. The year check
                     // above guarantees it equals mdTranYear.
                     headerdata.TranYear = "";
                     mrow = mdTranYearTable.Select("fyd_companyid=" + order.prodcompanyid);
-                    foreach (System.Data.DataRow dr in mrow)
+                    foreach (DataRow dr in mrow)
                     {
                         headerdata.TranYear = dr["fyd_tranyear"].ToString();
                     }
@@ -386,8 +374,8 @@ public class WebPlaceOrder
                     itemdatarow.MRPRate = decimal.Parse(order.ProductMRP.ToString());
                     itemdatarow.BaseUnit = productMasterIquerable.Where(a => a.Prod_Code == order.ProductCode).Select(a => a.Prod_BaseUnit).FirstOrDefault();
                     itemdatarow.TaxCode = productMasterIquerable.Where(a => a.Prod_Code == order.ProductCode).Select(a => a.Prod_Recent_SalTax).FirstOrDefault();
-                    itemdatarow.Sno = tmpCount;
-                    itemdatarow.RowSerial = tmpCount;
+                    itemdatarow.Sno = serialNo;
+                    itemdatarow.RowSerial = serialNo;
                     itemdata.Add(itemdatarow);
                     cs.SaveCurrentRow(GarreDor.Common.helpFormCollection.PageCommonObjFormCol.SalesOrder, headerdata, itemdatarow, true, true);
                     // Logs a reflection dump of each item, only when WriteLogDataCollection is
@@ -400,7 +388,7 @@ public class WebPlaceOrder
                             fieldsandvalue = fieldsandvalue + prop.Name + " = " + prop.GetValue(itemdatarow, null) + ",";
                         }
 
-                        loggeditem = loggeditem + fieldsandvalue + System.Environment.NewLine;
+                        loggeditem = loggeditem + fieldsandvalue + Environment.NewLine;
                     }
                 }
 
@@ -427,15 +415,13 @@ public class WebPlaceOrder
                     // that same group key. Each row's condition still names its own header.
                     // Example: companies 3 and 5 saved as 15 and 40 both get "15~3~<year>".
                     orderdatas = mdTranYearTable.Select("fyd_companyid=" + headerdata.CompanyCode);
-                    foreach (System.Data.DataRow dr in orderdatas)
+                    foreach (DataRow dr in orderdatas)
                     {
                         if (saveStatus)
                         {
-                            tmpValue = currentseqno.Trim().Length;
-                            if (tmpValue.Equals(0))
+                            if (currentseqno.Trim().Length.Equals(0))
                             {
-                                curseqno = headerdata.Seqno + "~" + headerdata.CompanyCode + "~" + headerdata.TranYear;
-                                currentseqno = curseqno;
+                                currentseqno = headerdata.Seqno + "~" + headerdata.CompanyCode + "~" + headerdata.TranYear;
                             }
                             dr["Saved"] = 1;
                             dr["soh_group_seqno"] = currentseqno;
@@ -448,10 +434,10 @@ public class WebPlaceOrder
                     mdTranYearTable.AcceptChanges();
 
                     // The rows of the companies not saved yet; empty once every company is saved.
-                    drcompnayitems = SessionDatatable.Select("CompanyID<>" + headerdata.CompanyCode);
-                    if (drcompnayitems.Length > 0)
+                    remainingItems = SessionDatatable.Select("CompanyID<>" + headerdata.CompanyCode);
+                    if (remainingItems.Length > 0)
                     {
-                        SessionDatatable = drcompnayitems.CopyToDataTable();
+                        SessionDatatable = remainingItems.CopyToDataTable();
                     }
                     else
                     {
@@ -464,9 +450,9 @@ public class WebPlaceOrder
                         {
                             // Logging failures are ignored so they cannot undo a saved order.
                             Log.writeInformation(
-                                System.Environment.NewLine + "Sales Order Header" + System.Environment.NewLine +
-                                logheader + System.Environment.NewLine +
-                                "Sales Order Detail" + System.Environment.NewLine +
+                                Environment.NewLine + "Sales Order Header" + Environment.NewLine +
+                                logheader + Environment.NewLine +
+                                "Sales Order Detail" + Environment.NewLine +
                                 loggeditem
                             );
                         }
@@ -484,13 +470,12 @@ public class WebPlaceOrder
                 mdTranCompanies = "";
                 mdTranCompanyCondition = "";
                 orderdatas = mdTranYearTable.Select("Saved=1");
-                foreach (System.Data.DataRow dr in orderdatas)
+                foreach (DataRow dr in orderdatas)
                 {
                     mdTranCompanyCondition = mdTranCompanyCondition + (mdTranCompanyCondition.Trim().Length > 0 ? " or " : "") + dr["soh_group_seqno_condition"].ToString();
-                    tmpValue = mdTranCompanies.Trim().Length;
                     // mdTranCompanies is reused here to hold the group key; every saved row
                     // carries the same one.
-                    mdTranCompanies = tmpValue.Equals(0) ? dr["soh_group_seqno"].ToString() : mdTranCompanies;
+                    mdTranCompanies = mdTranCompanies.Trim().Length.Equals(0) ? dr["soh_group_seqno"].ToString() : mdTranCompanies;
                 }
 
                 sqlstate = "update salesorder_header set soh_data_uploaded_in_crm=0, soh_group_seqno='" + mdTranCompanies + "' where " + mdTranCompanyCondition;
@@ -505,7 +490,7 @@ public class WebPlaceOrder
             {
                 // Writes empty cart values for this login under the "WO" tag. This is the record
                 // CookiesSave fills and getProductListFromCookies reads.
-                QueryExecuteObject.ExecuteQuery("exec usp_save_cookies_data " + tmpUserid_1 + ",'','','WO'");
+                QueryExecuteObject.ExecuteQuery("exec usp_save_cookies_data " + userId + ",'','','WO'");
             }
             catch
             { }
@@ -520,7 +505,7 @@ public class WebPlaceOrder
             { }
 
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             // Messages already set in GeneralException stay there and skip the rollback below.
             // Anything else becomes orderProcessException.
@@ -562,7 +547,7 @@ public class WebPlaceOrder
 
                     placeOrderMessage = "Customer code " + headerdata.Code + placeOrderMessage + " *** Error message is " + orderProcessException.Message;
 
-                    SQLConfig = new System.Collections.Generic.List<string>();
+                    SQLConfig = new List<string>();
                     // Detail rows are deleted first because their subquery finds the header;
                     // deleting the header first would leave them behind. Only the last company's
                     // order is removed. Companies saved earlier stay, and the message names them.
@@ -649,9 +634,9 @@ public class WebPlaceOrder
                 exceptionMessage + "~" +
                 pageCommonVariable_companyid;
 
-            placeOrderStatusCookie.Expires = System.DateTime.Now.AddDays(20);
+            placeOrderStatusCookie.Expires = DateTime.Now.AddDays(20);
         }
-        catch(System.Exception ex)
+        catch(Exception ex)
         {
             Log.writeLog(ex);
         }
@@ -662,7 +647,7 @@ public class WebPlaceOrder
     /// saved for this login. Products missing from the product list result are dropped, and any
     /// failure returns the rows built so far.
     /// </summary>
-    public System.Data.DataTable getProductListFromCookies(
+    public DataTable getProductListFromCookies(
         object Session_uType,
         object Session_UserID,
         object Session_CustomerCompanyid,
@@ -684,18 +669,17 @@ public class WebPlaceOrder
         // if string empty then get data from database
         if (jsonPhase.Equals("") && Session_UserID != null)
         {
-            System.Data.DataTable cookiesValuedatable;
+            DataTable cookiesValuedatable;
             try
             {
-                string tmpuserid = Session_UserID.ToString();
-                long tmpLoginId = 0;
+                long loginId = 0;
                 // A login id that does not parse becomes 0.
-                long.TryParse(tmpuserid, out tmpLoginId);
+                long.TryParse(Session_UserID.ToString(), out loginId);
                 cookiesValuedatable = QueryExecuteObject.dataTable(
-                    "select * from cookies_data where cd_screen_tag='WO' and cd_loginid=" + tmpLoginId
+                    "select * from cookies_data where cd_screen_tag='WO' and cd_loginid=" + loginId
                 );
 
-                foreach (System.Data.DataRow dr in cookiesValuedatable.Rows)
+                foreach (DataRow dr in cookiesValuedatable.Rows)
                 {
                     jsonPhase = dr["cd_detail_value"].ToString();
                     // When several rows match, the last one wins. Customer logins get an empty
@@ -708,7 +692,7 @@ public class WebPlaceOrder
                         custInfoCookie.Value = dr["cd_header_value"].ToString();
                     }
 
-                    custInfoCookie.Expires = System.DateTime.Now.AddDays(20);
+                    custInfoCookie.Expires = DateTime.Now.AddDays(20);
                 }
             }
             catch(Exception ex)
@@ -717,40 +701,40 @@ public class WebPlaceOrder
             }
         }
 
-        int tmpValue, tmpInt, Prod_expiry_age;
-        long tmpValue_1;
+        int quantity, companyId, Prod_expiry_age;
+        long productCode;
         string prod_name, Offer;
         string cmp_shortname, Prod_min_expiry, prod_alternatecode, boxPk, Prod_minbillqty;
         string Prod_maxbillqty, config_qty, MFR;
         decimal price, mrp, tax, stock;
-        System.Data.DataRow drnew;
+        DataRow drnew;
         // Without saved JSON, this stays a table with no columns rather than the cart layout.
-        System.Data.DataTable productTable = new System.Data.DataTable();
+        DataTable productTable = new DataTable();
         {
             try
             {
                 if (jsonPhase.Trim().Length > 0)
                 {
                     productTable = SetInitialRow();
-                    System.Data.DataTable tmpdatatable = WebCommon.jsonToDataTable(jsonPhase);
+                    DataTable cartTable = WebCommon.jsonToDataTable(jsonPhase);
 
                     // "C" and "Q" are the column names CookiesSave writes.
-                    List<string> items = tmpdatatable.AsEnumerable().Select(r => r.Field<string>("C")).ToList();
+                    List<string> items = cartTable.AsEnumerable().Select(r => r.Field<string>("C")).ToList();
                     string itemscode = string.Join(",", items);
                     if (itemscode.Length > 0)
                     {
                         // Quotes in the code list are doubled so the list stays one string
                         // argument.
                         string sSql = "usp_web_product_list " + WebCommon.WOCProductLOVShowStockItemOnly_14 + ",0,'', 0, 0,'" + itemscode.Replace("'", "''") + "',1,-1";
-                        System.Data.DataTable tmpPorudctTable = QueryExecuteObject.dataTable(sSql);
+                        DataTable productListTable = QueryExecuteObject.dataTable(sSql);
                         int i = 0;
-                        foreach (System.Data.DataRow dr in tmpPorudctTable.Rows)
+                        foreach (DataRow dr in productListTable.Rows)
                         {
                             i++;
                             // A null or unparsable value in any of these conversions ends the
                             // loop, and the rows added earlier are kept.
-                            tmpInt = Convert.ToInt32(dr["prod_companyid"].ToString());
-                            tmpValue_1 = Convert.ToInt64(dr["prod_code"].ToString());
+                            companyId = Convert.ToInt32(dr["prod_companyid"].ToString());
+                            productCode = Convert.ToInt64(dr["prod_code"].ToString());
                             prod_name = dr["prod_name"].ToString();
                             Offer = dr["Offer"].ToString();
                             price = Convert.ToDecimal(dr["prod_recent_salrate"].ToString());
@@ -766,30 +750,30 @@ public class WebPlaceOrder
                             Prod_maxbillqty = dr["Prod_maxbillqty"].ToString();
                             config_qty = dr["config_qty"].ToString();
                             MFR = dr["prod_mfrshortname"].ToString();
-                            tmpValue = 0;
+                            quantity = 0;
                             // Quantity comes from the saved JSON. A product absent there, or with
                             // a non-numeric quantity, gets 0 and a total of 0.
-                            System.Data.DataRow[] tmpValue_3 = tmpdatatable.Select("C='" + tmpValue_1 + "'");
-                            decimal tmpValue_4 = 0;
+                            DataRow[] cartRows = cartTable.Select("C='" + productCode + "'");
+                            decimal total = 0;
 
-                            if (tmpValue_3.Length > 0)
+                            if (cartRows.Length > 0)
                             {
-                                int.TryParse(tmpValue_3[0]["Q"].ToString(), out tmpValue);
-                                tmpValue_4 = TaxCalculation(tmpValue, price, tax);
+                                int.TryParse(cartRows[0]["Q"].ToString(), out quantity);
+                                total = TaxCalculation(quantity, price, tax);
                             }
 
                             drnew = productTable.NewRow();
                             drnew["Row_Number"] = i;
-                            drnew["Product_Code"] = tmpValue_1;
+                            drnew["Product_Code"] = productCode;
                             drnew["Product_Name"] = prod_name;
-                            drnew["Quantity"] = tmpValue;
+                            drnew["Quantity"] = quantity;
                             drnew["Free"] = 0;
                             drnew["Offer"] = Offer;
                             drnew["Price"] = price;
                             drnew["MRP"] = mrp;
-                            drnew["Total"] = tmpValue_4;
+                            drnew["Total"] = total;
                             drnew["Tax"] = tax;
-                            drnew["CompanyID"] = tmpInt;
+                            drnew["CompanyID"] = companyId;
                             drnew["Stock"] = stock;
                             drnew["prod_expiry_age"] = Prod_expiry_age;
                             drnew["cmp_shortname"] = cmp_shortname;
@@ -807,7 +791,7 @@ public class WebPlaceOrder
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Log.writeLog(ex);
             }
@@ -824,7 +808,7 @@ public class WebPlaceOrder
     {
         decimal taxamount = 0;
         decimal subtotal = qty * price;
-        taxamount = System.Math.Round(subtotal + ((subtotal * tax) / 100), 2);
+        taxamount = Math.Round(subtotal + ((subtotal * tax) / 100), 2);
         return taxamount;
     }
 
@@ -832,32 +816,32 @@ public class WebPlaceOrder
     /// This is the cart layout Save reads. Total must hold decimals for the limit sum. CompanyID is
     /// text, which is why OrderSplitSave sorts it as a string.
     /// </summary>
-    public System.Data.DataTable SetInitialRow()
+    public DataTable SetInitialRow()
     {
-        return new System.Data.DataTable(){
+        return new DataTable(){
             Columns =
                 {
-                new System.Data.DataColumn("Row_Number", typeof(Int32)),
-                new System.Data.DataColumn("Product_Code", typeof(string)),
-                new System.Data.DataColumn("Product_Name", typeof(string)),
-                new System.Data.DataColumn("Quantity", typeof(decimal)),
-                new System.Data.DataColumn("Free", typeof(string)),
-                new System.Data.DataColumn("Offer", typeof(string)),
-                new System.Data.DataColumn("Price", typeof(decimal)),
-                new System.Data.DataColumn("MRP", typeof(decimal)),
-                new System.Data.DataColumn("Total", typeof(decimal)),
-                new System.Data.DataColumn("Tax", typeof(string)),
-                new System.Data.DataColumn("CompanyID", typeof(string)),
-                new System.Data.DataColumn("Stock", typeof(decimal)),
-                new System.Data.DataColumn("prod_expiry_age", typeof(string)),
-                new System.Data.DataColumn("cmp_shortname", typeof(string)),
-                new System.Data.DataColumn("prod_min_expiry", typeof(string)),
-                new System.Data.DataColumn("prod_alternatecode", typeof(string)),
-                new System.Data.DataColumn("Boxpk", typeof(string)),
-                new System.Data.DataColumn("Prod_minbillqty", typeof(string)),
-                new System.Data.DataColumn("Prod_maxbillqty", typeof(string)),
-                new System.Data.DataColumn("ConfigQty", typeof(string)),
-                new System.Data.DataColumn("MFR", typeof(string)),
+                new DataColumn("Row_Number", typeof(Int32)),
+                new DataColumn("Product_Code", typeof(string)),
+                new DataColumn("Product_Name", typeof(string)),
+                new DataColumn("Quantity", typeof(decimal)),
+                new DataColumn("Free", typeof(string)),
+                new DataColumn("Offer", typeof(string)),
+                new DataColumn("Price", typeof(decimal)),
+                new DataColumn("MRP", typeof(decimal)),
+                new DataColumn("Total", typeof(decimal)),
+                new DataColumn("Tax", typeof(string)),
+                new DataColumn("CompanyID", typeof(string)),
+                new DataColumn("Stock", typeof(decimal)),
+                new DataColumn("prod_expiry_age", typeof(string)),
+                new DataColumn("cmp_shortname", typeof(string)),
+                new DataColumn("prod_min_expiry", typeof(string)),
+                new DataColumn("prod_alternatecode", typeof(string)),
+                new DataColumn("Boxpk", typeof(string)),
+                new DataColumn("Prod_minbillqty", typeof(string)),
+                new DataColumn("Prod_maxbillqty", typeof(string)),
+                new DataColumn("ConfigQty", typeof(string)),
+                new DataColumn("MFR", typeof(string)),
                 }
         };
     }
@@ -887,9 +871,9 @@ public class WebPlaceOrder
             string cookiesuserid = "";
             string cookvalue = "";
             string sqlstat = "";
-            System.Data.DataTable tbl = (System.Data.DataTable)objdtCurrentTable;
-            System.Data.DataView view = new System.Data.DataView(tbl);
-            System.Data.DataTable sele = view.ToTable("Selected", false, "Product_Code", "Quantity");
+            DataTable tbl = (DataTable)objdtCurrentTable;
+            DataView view = new DataView(tbl);
+            DataTable sele = view.ToTable("Selected", false, "Product_Code", "Quantity");
             sele.Columns["Product_Code"].ColumnName = "C";
             sele.Columns["Quantity"].ColumnName = "Q";
             json = Newtonsoft.Json.JsonConvert.SerializeObject(sele);
@@ -910,9 +894,9 @@ public class WebPlaceOrder
                         cookvalue = cookiesuserid + "~" + CustomerName;
                     }
 
-                    long tmpLoginId = 0;
-                    long.TryParse(cookiesuserid, out tmpLoginId);
-                    sqlstat = "exec usp_save_cookies_data " + tmpLoginId + ",'" + cookvalue.Replace("'", "''") + "','" + json.Replace("'", "''") + "','" + (screentag ?? "").Replace("'", "''") + "'";
+                    long loginId = 0;
+                    long.TryParse(cookiesuserid, out loginId);
+                    sqlstat = "exec usp_save_cookies_data " + loginId + ",'" + cookvalue.Replace("'", "''") + "','" + json.Replace("'", "''") + "','" + (screentag ?? "").Replace("'", "''") + "'";
                     QueryExecuteObject.ExecuteQuery(sqlstat);
                 }
             }
@@ -922,7 +906,7 @@ public class WebPlaceOrder
             }
 
             JsonDataCookie.Value = json;
-            JsonDataCookie.Expires = System.DateTime.Now.AddDays(60);
+            JsonDataCookie.Expires = DateTime.Now.AddDays(60);
             CustInfoCookie = new System.Web.HttpCookie(cookiesNameSetting.custoInfoCookieName);
             CustInfoCookie.Value = "";
             if (uType.ToString() != "C")
@@ -930,7 +914,7 @@ public class WebPlaceOrder
                 CustInfoCookie.Value = CustomerCode + "~" + CustomerName;
             }
 
-            CustInfoCookie.Expires = System.DateTime.Now.AddDays(20);
+            CustInfoCookie.Expires = DateTime.Now.AddDays(20);
         }
         catch (Exception ex)
         {
@@ -951,24 +935,24 @@ public class WebPlaceOrder
         string UserID,
         string sqlconnection,
         ref System.Web.HttpCookie myCookie,
-        ref System.Data.DataTable errordatatable
+        ref DataTable errordatatable
     )
     {
         bool ExitLoop = false;
         pageCommonVariable.splitorderno = "";
-        if (((System.Data.DataTable)Sessiondatatable).Rows.Count == 0) { return; }
-        System.Data.DataTable iDontWanttoOrder = ((System.Data.DataTable)Sessiondatatable).AsEnumerable().OrderBy(s => s.Field<string>("CompanyID")).CopyToDataTable();
+        if (((DataTable)Sessiondatatable).Rows.Count == 0) { return; }
+        DataTable sortedOrderTable = ((DataTable)Sessiondatatable).AsEnumerable().OrderBy(s => s.Field<string>("CompanyID")).CopyToDataTable();
         // The setting must parse as an int, or this throws.
-        System.Collections.Generic.List<System.Data.DataTable> bb = WebCommon.SplitDataTableTomultiple(iDontWanttoOrder, int.Parse(WebCommon.WOOrderSplitForMaximumNoOfItems_48));
-        if (bb.Count > 1)
+        List<DataTable> orderChunks = WebCommon.SplitDataTableTomultiple(sortedOrderTable, int.Parse(WebCommon.WOOrderSplitForMaximumNoOfItems_48));
+        if (orderChunks.Count > 1)
         {
-            foreach (System.Data.DataTable dt in bb)
+            foreach (DataTable dt in orderChunks)
             {
                 object objdtCurrentTable = dt;
                 int i = 0;
                 if (!ExitLoop)
                 {
-                    foreach (System.Data.DataRow dr in dt.Rows)
+                    foreach (DataRow dr in dt.Rows)
                     {
                         // Row numbers restart at 1 in each chunk.
                         dr["Row_Number"] = i + 1;
@@ -1002,7 +986,7 @@ public class WebPlaceOrder
                             // example "230,231,".
                             pageCommonVariable.splitorderno = pageCommonVariable.splitorderno + pageCommonVariable.OrderNo + ",";
                         }
-                        catch (System.Exception ex)
+                        catch (Exception ex)
                         {
                             Log.writeLog(ex);
                             ExitLoop = true;
@@ -1020,7 +1004,7 @@ public class WebPlaceOrder
         else
         {
             // A single chunk has no catch here, so an exception from Save reaches the caller.
-            object objdtCurrentTable = iDontWanttoOrder;
+            object objdtCurrentTable = sortedOrderTable;
             Save(
                 uType,
                 UserID,
