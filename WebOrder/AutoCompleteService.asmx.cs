@@ -41,12 +41,12 @@ public class AutoCompleteService : System.Web.Services.WebService
     [WebMethod]
     public string[] GetAutoCompleteData (string username, string userType, string customerCode, string companyid, string mfrcode, string showstockonly)
     {
-        List<string> country = new List<string> ();
+        List<string> products = new List<string> ();
 
-        long k = 0;
-        long.TryParse (customerCode, out k);
+        long custcode = 0;
+        long.TryParse (customerCode, out custcode);
 
-        string fetchdataexecstring = "usp_web_product_list " + SqlNumber (showstockonly) + "," + k + ",'" + SqlText (username) + "', 0,200,'',1,-1";
+        string fetchdataexecstring = "usp_web_product_list " + SqlNumber (showstockonly) + "," + custcode + ",'" + SqlText (username) + "', 0,200,'',1,-1";
 
         DataTable dtprdt = QueryExecuteObject.dataTable (fetchdataexecstring);
         foreach (DataRow dr in dtprdt.Rows) {
@@ -57,16 +57,16 @@ public class AutoCompleteService : System.Web.Services.WebService
             string alcode = altcode.Length > 8 ? altcode.Substring (0, 6) + ".." : altcode;
             string pack = dr ["prod_boxpack"].ToString ().Length == 0 ? "-" : dr ["prod_boxpack"].ToString ();
 
-            country.Add (String.Format ("{0}φ{1}φ{2}φ{3}φ{4}φ{5}φ{6}φ{7}φ{8}φ{9}φ{10}φ{11}φ{12}φ{13}φ{14}φ{15}φ{16}", dr ["Prod_Code"].ToString (), alcode, dr ["Prod_Name"].ToString (), pack, Math.Round (Convert.ToDecimal (dr ["Prod_Recent_SalRate"].ToString ()), 2).ToString (), Math.Round (Convert.ToDecimal (dr ["Prod_Recent_MRP"]), 2).ToString (), stockAvailable, mfrname, dr ["Offer"].ToString (), Math.Round (Convert.ToDecimal (dr ["tax"].ToString ()), 2), dr ["prod_companyid"].ToString (), dr ["prod_expiry_age"].ToString (), dr ["cmp_shortname"].ToString (), Convert.ToInt32 (dr ["Qty"]).ToString (), dr ["Prod_drugname"].ToString (), dr ["prod_minbillqty"].ToString (), dr ["prod_maxbillqty"].ToString ()));
+            products.Add (String.Format ("{0}φ{1}φ{2}φ{3}φ{4}φ{5}φ{6}φ{7}φ{8}φ{9}φ{10}φ{11}φ{12}φ{13}φ{14}φ{15}φ{16}", dr ["Prod_Code"].ToString (), alcode, dr ["Prod_Name"].ToString (), pack, Math.Round (Convert.ToDecimal (dr ["Prod_Recent_SalRate"].ToString ()), 2).ToString (), Math.Round (Convert.ToDecimal (dr ["Prod_Recent_MRP"]), 2).ToString (), stockAvailable, mfrname, dr ["Offer"].ToString (), Math.Round (Convert.ToDecimal (dr ["tax"].ToString ()), 2), dr ["prod_companyid"].ToString (), dr ["prod_expiry_age"].ToString (), dr ["cmp_shortname"].ToString (), Convert.ToInt32 (dr ["Qty"]).ToString (), dr ["Prod_drugname"].ToString (), dr ["prod_minbillqty"].ToString (), dr ["prod_maxbillqty"].ToString ()));
         }
 
-        return country.ToArray ();
+        return products.ToArray ();
     }
 
     [WebMethod]
     public string[] GetCustomerData (string username, string custype = "", string loginid = "", string loginuseraccesscompany = "")
     {
-        List<string> country = new List<string> ();
+        List<string> customers = new List<string> ();
         string qryfilter = "";
         if (custype == "RC") {
             qryfilter = " and Cus_RepCode='" + SqlText (loginid) + "'";
@@ -81,16 +81,16 @@ public class AutoCompleteService : System.Web.Services.WebService
 
         DataTable dt = QueryExecuteObject.dataTable (strqry);
         foreach (DataRow dr in dt.Rows) {
-            country.Add (string.Format ("{0}|{1}|{2}|{3}|{4}|{5}|{6}", dr ["Cus_Code"], dr ["Cus_Name"], dr ["Cus_Mobile"], dr ["Rep_name"], dr ["Cus_Address"], Convert.ToDecimal (dr ["Cus_outstand_amount"]).ToString ("00.00"), dr ["Cus_Alternatecode"].ToString ()));
+            customers.Add (string.Format ("{0}|{1}|{2}|{3}|{4}|{5}|{6}", dr ["Cus_Code"], dr ["Cus_Name"], dr ["Cus_Mobile"], dr ["Rep_name"], dr ["Cus_Address"], Convert.ToDecimal (dr ["Cus_outstand_amount"]).ToString ("00.00"), dr ["Cus_Alternatecode"].ToString ()));
         }
 
-        return country.ToArray ();
+        return customers.ToArray ();
     }
 
     [WebMethod]
     public string[] GetCustData (string username)
     {
-        List<string> country = new List<string> ();
+        List<string> customers = new List<string> ();
 
         using (var conn = new System.Data.SqlClient.SqlConnection (WebConfigINI.DatabaseConnetion (WebConfigINI.SectionName.WebOrderConnection))) {
             using (var cmd = new SqlCommand ("Select Cus_Code, Cus_Name, Cus_Mobile,Cus_outstand_amount,Cus_RepCode from Customer_Master inner join rep_master R on R.rep_code=Cus_repcode  where Cus_Code = ''+@SearchText+''", conn)) {
@@ -98,11 +98,11 @@ public class AutoCompleteService : System.Web.Services.WebService
                 cmd.Parameters.AddWithValue ("@SearchText", username);
                 using (var reader = cmd.ExecuteReader ()) {
                     while (reader.Read ()) {
-                        country.Add (string.Format ("{0}|{1}|{2}", reader ["Cus_Code"], reader ["Cus_Name"], reader ["Cus_outstand_amount"]));
+                        customers.Add (string.Format ("{0}|{1}|{2}", reader ["Cus_Code"], reader ["Cus_Name"], reader ["Cus_outstand_amount"]));
                     }
                 }
 
-                return country.ToArray ();
+                return customers.ToArray ();
             }
         }
     }
@@ -115,10 +115,9 @@ public class AutoCompleteService : System.Web.Services.WebService
         if (RepCode.Trim ().Equals (""))
             RepCode = "0";
 
-        List<string> country = new List<string> ();
+        List<string> customers = new List<string> ();
 
-        var companyids = db.configurations.Where (a => a.Conf_name == "WOCompanyid").Select (a => a.conf_value).FirstOrDefault ();
-        string companyid = companyids;
+        string companyid = db.configurations.Where (a => a.Conf_name == "WOCompanyid").Select (a => a.conf_value).FirstOrDefault ();
         using (var con = new SqlConnection (WebConfigINI.DatabaseConnetion (WebConfigINI.SectionName.WebOrderConnection))) {
             string Cus_outstand_amount = "";
             string Cus_outstand_bill_count = "";
@@ -147,7 +146,7 @@ public class AutoCompleteService : System.Web.Services.WebService
                     }
                     Cus_outstand_amount = reader ["Cus_outstand_amount"].ToString ();
                     Cus_outstand_bill_count = reader ["Cus_outstand_bill_count"].ToString ();
-                    country.Add (string.Format ("{0}|{1}|{2}|{3}|{4}|{5}",
+                    customers.Add (string.Format ("{0}|{1}|{2}|{3}|{4}|{5}",
                     address, reader ["cus_mobile"].ToString (),
                     Math.Round (Convert.ToDecimal (reader ["Cus_CrLimit"]), 2).ToString () + " / " + Math.Round (Convert.ToDecimal (reader ["Cus_CrDays"]), 2).ToString (),
                     Math.Round (Convert.ToDecimal (Cus_outstand_amount), 2).ToString () + " / " + Cus_outstand_bill_count, reader ["rep_name"].ToString (),
@@ -157,7 +156,7 @@ public class AutoCompleteService : System.Web.Services.WebService
 
                 if (con.State != ConnectionState.Closed)
                     con.Close ();
-                return country.ToArray ();
+                return customers.ToArray ();
             }
         }
     }
@@ -165,22 +164,22 @@ public class AutoCompleteService : System.Web.Services.WebService
     [WebMethod]
     public string[] GetProducts (string keyword)
     {
-        List<string> country = new List<string> ();
+        List<string> products = new List<string> ();
         string selectStatement = "select Prod_Code, Prod_Name from Product_Master where Prod_Name LIKE '%' + @keyword + '%'";
 
         using (var conn = new SqlConnection (WebConfigINI.DatabaseConnetion (WebConfigINI.SectionName.WebOrderConnection))) {
             using (var cmd = new SqlCommand (selectStatement, conn)) {
-                cmd.Parameters.AddWithValue ("@keyword", (object)keyword ?? string.Empty);
+                cmd.Parameters.AddWithValue ("@keyword", keyword ?? string.Empty);
 
                 conn.Open ();
                 var reader = cmd.ExecuteReader ();
                 while (reader.Read ()) {
-                    country.Add (reader.GetValue (0).ToString ());
+                    products.Add (reader.GetValue (0).ToString ());
                 }
             }
         }
 
-        return country.ToArray ();
+        return products.ToArray ();
     }
 
     [WebMethod]
@@ -219,18 +218,18 @@ public class AutoCompleteService : System.Web.Services.WebService
             sb.AppendLine("<tr>");
             sb.AppendLine("<td class='center' style='width:5%'>" + i + "</td>");
             int counter = 0;
-            foreach (string j in colvaluearry)
+            foreach (string column in colvaluearry)
             {
-                string stringvar = formatarry[counter];
+                string format = formatarry[counter];
                 string columnvalue = string.Empty;
-                if (stringvar.Equals("D"))
+                if (format.Equals("D"))
                 {
-                    decimal amount = Math.Round(decimal.Parse(dr[j].ToString()), 2);
+                    decimal amount = Math.Round(decimal.Parse(dr[column].ToString()), 2);
                     columnvalue = amount.ToString();
                 }
-                else if (stringvar.Equals("S"))
+                else if (format.Equals("S"))
                 {
-                    if (dr[j].ToString().Equals("0"))
+                    if (dr[column].ToString().Equals("0"))
                     {
                         colcssarry[counter] = "class='center redcolor'";
                         columnvalue = "In Active";
@@ -243,7 +242,7 @@ public class AutoCompleteService : System.Web.Services.WebService
                 }
                 else
                 {
-                    columnvalue = dr[j].ToString();
+                    columnvalue = dr[column].ToString();
                 }
                 sb.AppendLine("<td " + colcssarry[counter] + " " + colstylearry[counter] + ">");
 
@@ -420,7 +419,7 @@ public class AutoCompleteService : System.Web.Services.WebService
                     {
                         confqty = "<span style='color:red !important;'>" + confqty + "</span>";
                     }
-                    string onclickrow = ((WebCommon.WODonotAllowZeroStock.ToString() == "1" && mp.Stock > 0 )? " onclick='mpshow(" + jsonOutput.ToString() + "," + incrementcount + ",\"" + pageaction + "\"," + rowand + ");'" : (WebCommon.WODonotAllowZeroStock.ToString() == "0" ? " onclick='mpshow(" + jsonOutput.ToString() + "," + incrementcount + ",\"" + pageaction + "\"," + rowand + ");'" : ("onclick=alertmsg('zerostock');")));
+                    string onclickrow = ((WebCommon.WODonotAllowZeroStock.ToString() == "1" && mp.Stock > 0 )? " onclick='mpshow(" + jsonOutput + "," + incrementcount + ",\"" + pageaction + "\"," + rowand + ");'" : (WebCommon.WODonotAllowZeroStock.ToString() == "0" ? " onclick='mpshow(" + jsonOutput + "," + incrementcount + ",\"" + pageaction + "\"," + rowand + ");'" : ("onclick=alertmsg('zerostock');")));
                     string expiry = ExpiryAlert(int.Parse(mp.Prod_Expiry_Age), mp.Product_Name);
                     onclickrow = (expiry.Length > 0) ? " onclick='Expiryalert(\""+expiry+"\");'" : onclickrow;
                     sb.AppendLine("<tr id="+rowand+" style='" + ((rowand == 0) ? bgcolor : colorborder) + "' " + onclickrow+">");
@@ -478,7 +477,6 @@ public class AutoCompleteService : System.Web.Services.WebService
             if (cookiesNameSetting.cookieName == "") {
                 cookiesNameSetting.setCookieTag ();
             }
-            cookie = new HttpCookie (cookiesNameSetting.cookieName);
             HttpCookie custCookie = null;
             JavaScriptSerializer js = new JavaScriptSerializer ();
             IList<MobileProductDetails> productDetails = js.Deserialize<IList<MobileProductDetails>> (products.ToString ());
@@ -506,10 +504,9 @@ public class AutoCompleteService : System.Web.Services.WebService
                 DataRow dr1 = null;
                 if (dr.Length.Equals (0)) {
                     dr1 = dt.NewRow ();
-                    int rowperval = (dt.Rows.Count == 0) ? 0 : dt.Rows.Count;
-                    dr1 ["Row_Number"] = (rowperval + 1).ToString ();
+                    dr1 ["Row_Number"] = (dt.Rows.Count + 1).ToString ();
                     dr1 ["Product_Code"] = productDetails [0].Product_Code;
-                    dr1 ["Product_Name"] = productDetails [0].Product_Name.ToString ().Replace ("'", "`");
+                    dr1 ["Product_Name"] = productDetails [0].Product_Name.Replace ("'", "`");
                     dr1 ["Quantity"] = Quantity.ToString ();
                     dr1 ["Free"] = 0;
                     dr1 ["Offer"] = productDetails [0].Offer;
@@ -524,7 +521,7 @@ public class AutoCompleteService : System.Web.Services.WebService
                     dr1 ["cmp_shortname"] = productDetails [0].Cmp_Shortname;
                     dr1 ["prod_min_expiry"] = "";
                     dr1 ["prod_alternatecode"] = productDetails [0].Prod_Alternatecode;
-                    dr1 ["Boxpk"] = productDetails [0].Boxpack.ToString ().Replace ("'", "`");
+                    dr1 ["Boxpk"] = productDetails [0].Boxpack.Replace ("'", "`");
                     dr1 ["Prod_minbillqty"] = productDetails [0].Prod_Minbillqty;
                     dr1 ["Prod_maxbillqty"] = productDetails [0].Prod_Maxbillqty;
                     dr1 ["MFR"] = productDetails [0].MFR;
@@ -559,7 +556,6 @@ public class AutoCompleteService : System.Web.Services.WebService
             if (cookiesNameSetting.cookieName == "") {
                 cookiesNameSetting.setCookieTag ();
             }
-            cookie = new HttpCookie (cookiesNameSetting.cookieName);
             cookie = HttpContext.Current.Request.Cookies [cookiesNameSetting.cookieName];
             HttpCookie custCookie = null;
             DataTable dt = new DataTable ();
@@ -574,7 +570,7 @@ public class AutoCompleteService : System.Web.Services.WebService
 
                     MobileProductDetails mp = new MobileProductDetails ();
                     mp.Product_Code = dr ["Product_Code"].ToString ();
-                    mp.Product_Name = dr ["Product_Name"].ToString ().ToString ().Replace ("'", "`");
+                    mp.Product_Name = dr ["Product_Name"].ToString ().Replace ("'", "`");
                     mp.Quantity = decimal.Parse (dr ["Quantity"].ToString ());
                     mp.Free = "";
                     mp.Offer = dr ["offer"].ToString ();
@@ -589,7 +585,7 @@ public class AutoCompleteService : System.Web.Services.WebService
                     mp.Prod_Alternatecode = dr ["prod_alternatecode"].ToString ();
                     mp.Prod_Minbillqty = dr ["prod_minbillqty"].ToString ();
                     mp.Prod_Maxbillqty = dr ["prod_maxbillqty"].ToString ();
-                    mp.Boxpack = dr ["Boxpk"].ToString ().ToString ().Replace ("'", "`");
+                    mp.Boxpack = dr ["Boxpk"].ToString ().Replace ("'", "`");
                     mp.ConfigQty = dr ["ConfigQty"].ToString ();
                     mp.MFR = dr ["MFR"].ToString ();
                     productdetails.Add (mp);
@@ -602,7 +598,7 @@ public class AutoCompleteService : System.Web.Services.WebService
                         stockconfig = "<span style='color:red !important;'>" + stockconfig + "</span>";
                     }
                     string pageactionvar = "SE";
-                    string rowclick = " onclick='mpshow(" + jsonOutput.ToString () + "," + mp.Quantity + ",\"" + pageactionvar + "\");'";
+                    string rowclick = " onclick='mpshow(" + jsonOutput + "," + mp.Quantity + ",\"" + pageactionvar + "\");'";
                     sb.AppendLine("<tr>");
                     sb.AppendLine("<td style='" + padding + " color:#0d6efd !important;font-size:11pt !important;' colspan='5'>" + mp.Product_Name + "</td>");
                     sb.AppendLine("</tr>");
@@ -642,7 +638,6 @@ public class AutoCompleteService : System.Web.Services.WebService
             {
                 cookiesNameSetting.setCookieTag();
             }
-            cookie = new HttpCookie(cookiesNameSetting.cookieName);
             HttpCookie custCookie = null;
             cookie = HttpContext.Current.Request.Cookies[cookiesNameSetting.cookieName];
             DataTable dt = new WebPlaceOrder().getProductListFromCookies(SessionValueSetting.objutype, SessionValueSetting.objuserid, SessionValueSetting.accesscompanyid, ref cookie, ref custCookie);
@@ -675,7 +670,6 @@ public class AutoCompleteService : System.Web.Services.WebService
             if (cookiesNameSetting.cookieName == "") {
                 cookiesNameSetting.setCookieTag ();
             }
-            aCookie = new HttpCookie (cookiesNameSetting.cookieName);
             aCookie = HttpContext.Current.Request.Cookies [cookiesNameSetting.cookieName];
             HttpCookie custCookie = null;
             if (aCookie != null && aCookie.Value != "" && !String.IsNullOrEmpty (aCookie.Value) && aCookie.Value != "null") {
@@ -721,10 +715,9 @@ public class AutoCompleteService : System.Web.Services.WebService
             if (cookiesNameSetting.cookieName == "") {
                 cookiesNameSetting.setCookieTag ();
             }
-            cookie = new HttpCookie (cookiesNameSetting.cookieName);
             cookie = HttpContext.Current.Request.Cookies [cookiesNameSetting.cookieName];
-            GarreDor.Common.GlobalVariables.SQLConnectionStringDonotReset = true;
-            GarreDor.Common.GlobalVariables.SqlConnectionString = WebConfigINI.DatabaseConnetion (WebConfigINI.SectionName.WebOrderConnection);
+            GlobalVariables.SQLConnectionStringDonotReset = true;
+            GlobalVariables.SqlConnectionString = WebConfigINI.DatabaseConnetion (WebConfigINI.SectionName.WebOrderConnection);
             WebPlaceOrder plc = new WebPlaceOrder ();
             DataTable dt = new DataTable ();
             HttpCookie custCookie = null;
@@ -735,15 +728,15 @@ public class AutoCompleteService : System.Web.Services.WebService
             if (int.Parse (maxtoporderallowed) > 0) {
                 DataTable dtpendingproduct = new DataTable ();
                 pageCommonVariable.splitorderno = "";
-                plc.OrderSplitSave (dtobject, SessionValueSetting.cuscode.ToString (), SessionValueSetting.cusname.ToString (), SessionValueSetting.objutype.ToString (), SessionValueSetting.objuserid.ToString (), GarreDor.Common.GlobalVariables.SqlConnectionString, ref cookie, ref dtpendingproduct);
+                plc.OrderSplitSave (dtobject, SessionValueSetting.cuscode, SessionValueSetting.cusname, SessionValueSetting.objutype.ToString (), SessionValueSetting.objuserid.ToString (), GlobalVariables.SqlConnectionString, ref cookie, ref dtpendingproduct);
                 if (dtpendingproduct.Rows.Count > 0) {
-                    bool persist = (WebCommon.WOCDirectSaveCart_42.Equals (0) ? 0 : 1) == 0 ? false : true;
-                    object dtproductendingobject = dtpendingproduct;
-                    plc.CookiesSave (ref dtproductendingobject, ref cookie, ref custCookie, ref SessionValueSetting.objuserid, ref SessionValueSetting.objutype, SessionValueSetting.cuscode.ToString (), SessionValueSetting.cusname.ToString (), persist, "WMV");
+                    bool persist = !WebCommon.WOCDirectSaveCart_42.Equals (0);
+                    object dtpendingproductobject = dtpendingproduct;
+                    plc.CookiesSave (ref dtpendingproductobject, ref cookie, ref custCookie, ref SessionValueSetting.objuserid, ref SessionValueSetting.objutype, SessionValueSetting.cuscode, SessionValueSetting.cusname, persist, "WMV");
                     pageCommonVariable.splitorderno = pageCommonVariable.splitorderno + "<br/><span style='color:red;'>During Network Issues Orders Are Partially Billed,Remaining Products Are Loaded...!</span>";
                 }
             } else {
-                plc.Save (SessionValueSetting.objutype, SessionValueSetting.objuserid, SessionValueSetting.cuscode, SessionValueSetting.cusname, ref dtobject, GarreDor.Common.GlobalVariables.SqlConnectionString, ref pageCommonVariable.orderStatus, ref pageCommonVariable.orderSeqNo, ref pageCommonVariable.OrderNo, ref pageCommonVariable.companyid, ref cookie, remarks, "WMV");
+                plc.Save (SessionValueSetting.objutype, SessionValueSetting.objuserid, SessionValueSetting.cuscode, SessionValueSetting.cusname, ref dtobject, GlobalVariables.SqlConnectionString, ref pageCommonVariable.orderStatus, ref pageCommonVariable.orderSeqNo, ref pageCommonVariable.OrderNo, ref pageCommonVariable.companyid, ref cookie, remarks, "WMV");
             }
 
             if (plc.orderProcessException == null) {
@@ -814,12 +807,11 @@ public class AutoCompleteService : System.Web.Services.WebService
                 mb.Place = dt.Rows [0] ["Cus_Place"].ToString ();
                 mb.Pincode = dt.Rows [0] ["Cus_Pin"].ToString ();
                 mb.Onaccount = dt.Rows [0] ["onaccountamount"].ToString ();
-                var getvariable = db.configurations.Where (a => a.Conf_name == "WOShowOSAmountInOrderPage").Select (a => a.conf_value).FirstOrDefault ();
-                string cusOsamt = getvariable;
+                string cusOsamt = db.configurations.Where (a => a.Conf_name == "WOShowOSAmountInOrderPage").Select (a => a.conf_value).FirstOrDefault ();
                 cusOsamt = (cusOsamt == null) ? "1" : (cusOsamt.Trim ().Equals ("")) ? "1" : cusOsamt.Trim ();
                 int wOShowOSAmountInOrderPage = 0;
                 int.TryParse (cusOsamt, out wOShowOSAmountInOrderPage);
-                mb.visible = (wOShowOSAmountInOrderPage == 1) ? true : false;
+                mb.visible = wOShowOSAmountInOrderPage == 1;
                 List<MobileCustomerInformation> customerinformation = new List<MobileCustomerInformation> ();
                 customerinformation.Add (mb);
                 JavaScriptSerializer jss = new JavaScriptSerializer ();
