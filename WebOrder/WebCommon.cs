@@ -188,14 +188,14 @@ public static class WebCommon
             DataTable scheduleconfigdt = QueryExecuteObject.dataTable(query);
             if (scheduleconfigdt.Rows.Count > 0)
             {
-                string enable = scheduleconfigdt.AsEnumerable().Where(s => s.Field<string>("wuc_caption").ToString().Equals("Enable WebOrder Scheduling")).Select(k => k.Field<string>("wuc_value")).First();
-                if (enable.ToString().Equals("1"))
+                string enable = scheduleconfigdt.AsEnumerable().Where(s => s.Field<string>("wuc_caption").Equals("Enable WebOrder Scheduling")).Select(k => k.Field<string>("wuc_value")).First();
+                if (enable.Equals("1"))
                 {
-                    string time = scheduleconfigdt.AsEnumerable().Where(s => s.Field<string>("wuc_caption").ToString().Equals("Schedule Time")).Select(k => k.Field<string>("wuc_value")).First();
-                    string msgcon = scheduleconfigdt.AsEnumerable().Where(s => s.Field<string>("wuc_caption").ToString().Equals("Schedule Content")).Select(k => k.Field<string>("wuc_value")).First(); 
-                    DateTime expirytimestamp = Convert.ToDateTime(time.ToString());
+                    string time = scheduleconfigdt.AsEnumerable().Where(s => s.Field<string>("wuc_caption").Equals("Schedule Time")).Select(k => k.Field<string>("wuc_value")).First();
+                    string msgcon = scheduleconfigdt.AsEnumerable().Where(s => s.Field<string>("wuc_caption").Equals("Schedule Content")).Select(k => k.Field<string>("wuc_value")).First(); 
+                    DateTime expirytimestamp = Convert.ToDateTime(time);
                     int result = DateTime.Compare(datetimeNow, expirytimestamp);
-                    msgcontent = msgcon.ToString();
+                    msgcontent = msgcon;
                     status = result > 0;
                 }
             }          
@@ -378,67 +378,67 @@ public static class WebCommon
                 bool local_server = Convert.ToBoolean(retRow["ccwsd_local_server"].ToString());
 
                 string display_company_name_1 = retRow["ccwsd_display_company_name"].ToString();
-                display_company_name_1 = display_company_name_1.Trim().Equals("") ? display_company_name.ToString() : display_company_name_1;
+                display_company_name_1 = display_company_name_1.Trim().Equals("") ? display_company_name : display_company_name_1;
 
                 string display_street_1 = retRow["ccwsd_display_street"].ToString();
-                display_street_1 = display_street_1.Trim().Equals("") ? display_street.ToString() : display_street_1;
+                display_street_1 = display_street_1.Trim().Equals("") ? display_street : display_street_1;
 
                 string display_place_1 = retRow["ccwsd_display_place"].ToString();
-                display_place_1 = display_place_1.Trim().Equals("") ? display_place.ToString() : display_place_1;
+                display_place_1 = display_place_1.Trim().Equals("") ? display_place : display_place_1;
 
                 string display_city_1 = retRow["ccwsd_display_city"].ToString();
-                display_city_1 = display_city_1.Trim().Equals("") ? display_city.ToString() : display_city_1;
+                display_city_1 = display_city_1.Trim().Equals("") ? display_city : display_city_1;
 
                 string display_pincode_1 = retRow["ccwsd_display_pincode"].ToString();
-                display_pincode_1 = display_pincode_1.Trim().Equals("") ? display_pincode.ToString() : display_pincode_1;
+                display_pincode_1 = display_pincode_1.Trim().Equals("") ? display_pincode : display_pincode_1;
 
                 string display_mobile_1 = retRow["ccwsd_display_mobile"].ToString();
-                display_mobile_1 = display_mobile_1.Trim().Equals("") ? display_mobile.ToString() : display_mobile_1;
+                display_mobile_1 = display_mobile_1.Trim().Equals("") ? display_mobile : display_mobile_1;
 
                 string display_phone_1 = retRow["ccwsd_display_phone"].ToString();
-                display_phone_1 = display_phone_1.Trim().Equals("") ? display_phone.ToString() : display_phone_1;
+                display_phone_1 = display_phone_1.Trim().Equals("") ? display_phone : display_phone_1;
 
                 bool ccwsd_display_only_in_login = Convert.ToBoolean(retRow["ccwsd_display_only_in_login"].ToString());
                 bool ccwsd_active = Convert.ToBoolean(retRow["ccwsd_active"].ToString());
 
                 if (crmid > 0)
                 {
-                    DataRow[] hh3 = dtDetailsForUpdation.Select("ccwsd_crm_id=" + crmid);
+                    DataRow[] existingRows = dtDetailsForUpdation.Select("ccwsd_crm_id=" + crmid);
                     long crmid_1 = 0;
-                    if (hh3.Length > 0)
+                    if (existingRows.Length > 0)
                     {
-                        crmid_1 = Convert.ToInt64(hh3[0]["ccwsd_crm_id"].ToString());
+                        crmid_1 = Convert.ToInt64(existingRows[0]["ccwsd_crm_id"].ToString());
                         
                         //UPDATE EXISTING RECORD
-                        string Name = hh3[0]["ccwsd_display_company_name"].ToString();
-                        Name = Name.Trim().Equals("") ? display_company_name.ToString() : Name;
-                        hh3[0]["ccwsd_display_company_name"] = Name;
+                        string Name = existingRows[0]["ccwsd_display_company_name"].ToString();
+                        Name = Name.Trim().Equals("") ? display_company_name : Name;
+                        existingRows[0]["ccwsd_display_company_name"] = Name;
 
-                        string Street = hh3[0]["ccwsd_display_street"].ToString();
-                        Street = Street.Trim().Equals("") ? display_street.ToString() : Street;
-                        hh3[0]["ccwsd_display_street"] = Street;
+                        string Street = existingRows[0]["ccwsd_display_street"].ToString();
+                        Street = Street.Trim().Equals("") ? display_street : Street;
+                        existingRows[0]["ccwsd_display_street"] = Street;
 
-                        string Place = hh3[0]["ccwsd_display_place"].ToString();
-                        Place = Place.Trim().Equals("") ? display_place.ToString() : Place;
-                        hh3[0]["ccwsd_display_place"] = Place;
+                        string Place = existingRows[0]["ccwsd_display_place"].ToString();
+                        Place = Place.Trim().Equals("") ? display_place : Place;
+                        existingRows[0]["ccwsd_display_place"] = Place;
 
-                        string City = hh3[0]["ccwsd_display_city"].ToString();
-                        City = City.Trim().Equals("") ? display_city.ToString() : City;
-                        hh3[0]["ccwsd_display_city"] = City;
+                        string City = existingRows[0]["ccwsd_display_city"].ToString();
+                        City = City.Trim().Equals("") ? display_city : City;
+                        existingRows[0]["ccwsd_display_city"] = City;
 
-                        string Pincode = hh3[0]["ccwsd_display_pincode"].ToString();
-                        Pincode = Pincode.Trim().Equals("") ? display_pincode.ToString() : Pincode;
-                        hh3[0]["ccwsd_display_pincode"] = Pincode;
+                        string Pincode = existingRows[0]["ccwsd_display_pincode"].ToString();
+                        Pincode = Pincode.Trim().Equals("") ? display_pincode : Pincode;
+                        existingRows[0]["ccwsd_display_pincode"] = Pincode;
 
-                        string Mobile = hh3[0]["ccwsd_display_mobile"].ToString();
-                        Mobile = Mobile.Trim().Equals("") ? display_mobile.ToString() : Mobile;
-                        hh3[0]["ccwsd_display_mobile"] = Mobile;
+                        string Mobile = existingRows[0]["ccwsd_display_mobile"].ToString();
+                        Mobile = Mobile.Trim().Equals("") ? display_mobile : Mobile;
+                        existingRows[0]["ccwsd_display_mobile"] = Mobile;
                         
-                        string Phone = hh3[0]["ccwsd_display_phone"].ToString();
-                        Phone = Phone.Trim().Equals("") ? display_phone.ToString() : Phone;
-                        hh3[0]["ccwsd_display_phone"] = Phone;
+                        string Phone = existingRows[0]["ccwsd_display_phone"].ToString();
+                        Phone = Phone.Trim().Equals("") ? display_phone : Phone;
+                        existingRows[0]["ccwsd_display_phone"] = Phone;
 
-                        bool ccwsd_display_only_in_login_x = Convert.ToBoolean(hh3[0]["ccwsd_display_only_in_login"].ToString());
+                        bool ccwsd_display_only_in_login_x = Convert.ToBoolean(existingRows[0]["ccwsd_display_only_in_login"].ToString());
 
                         //UPDATE IF ANY MODIFICATION
                         if (crmid_1 > 0)
@@ -448,10 +448,10 @@ public static class WebCommon
                             {
                                 if(!"ccwsd_ccwsh_id,ccwsd_crm_cust_code,ccwsd_crm_id".Contains(dc.ColumnName.ToLower()))
                                 {
-                                    if (!retRow[dc.ColumnName].ToString().Equals(hh3[0][dc.ColumnName].ToString()))
+                                    if (!retRow[dc.ColumnName].ToString().Equals(existingRows[0][dc.ColumnName].ToString()))
                                     {
                                         ssqlquery += (ssqlquery.Trim().Length > 0 ? "," : "") + dc.ColumnName + "='" +
-                                            (retRow[dc.ColumnName].ToString().Trim().Equals("") ? hh3[0][dc.ColumnName].ToString() : retRow[dc.ColumnName].ToString()).Replace("'", "''") + "'";
+                                            (retRow[dc.ColumnName].ToString().Trim().Equals("") ? existingRows[0][dc.ColumnName].ToString() : retRow[dc.ColumnName].ToString()).Replace("'", "''") + "'";
                                     }
                                 }
                             }
@@ -571,7 +571,7 @@ public static class WebCommon
 
     public static DataTable jsonToDataTable(string jsonString)
     {
-        return (DataTable)JsonConvert.DeserializeObject(jsonString, (typeof(DataTable)));
+        return JsonConvert.DeserializeObject<DataTable>(jsonString);
     }
 
     public static string getContentType(string FileExtension)
@@ -619,7 +619,7 @@ public static class WebCommon
 
         if (fileinf.Exists)
         {
-            if (fileinf.Extension.ToString().Equals(".csv"))
+            if (fileinf.Extension.Equals(".csv"))
             {
                 StreamReader sr = new StreamReader(ExcelCSVFiles);
 
@@ -791,7 +791,7 @@ public static class WebCommon
         string[] sf = currentFormat.Split(Convert.ToChar(separator));
         for (int i = 0; i < sf.Length; i++)
         {
-            cf += sf[i].ToString().Substring(0, 1).ToLower();
+            cf += sf[i].Substring(0, 1).ToLower();
         }
 
         givenDateFormat gdformat = givenDateFormat.dmy;
@@ -939,7 +939,7 @@ public static class WebCommon
             {
                 for (int i = 0; i < argument.Length; i++)
                 {
-                    sessionQuery = sessionQuery.Replace("@arg" + i, argument[i].ToString());
+                    sessionQuery = sessionQuery.Replace("@arg" + i, argument[i]);
                 }
             }
 
@@ -974,7 +974,7 @@ public static class WebCommon
             {
                 for (int i = 0; i < argument.Length; i++)
                 {
-                    sessionQuery = sessionQuery.Replace("@arg" + i, argument[i].ToString());
+                    sessionQuery = sessionQuery.Replace("@arg" + i, argument[i]);
                 }
             }
             SqlConnection con = SQLConnection.open(WebConfigINI.DatabaseConnetion(WebConfigINI.SectionName.WebOrderConnection));
@@ -992,7 +992,7 @@ public static class WebCommon
 
     public static CompanyInfo CompanyName_Info(bool isLoginPage)
     {
-        CompanyInfo x = new CompanyInfo();
+        CompanyInfo companyInfo = new CompanyInfo();
         string sql = "select ccwsd_display_only_in_login,ccwsd_display_company_name,ccwsd_display_place,ccwsd_display_street,ccwsd_display_city,ccwsd_display_pincode,ccwsd_display_mobile,ccwsd_display_phone,ccwsd_crm_cust_code from crm_customer_webserver_setting_detail with(nolock)";
         DataTable dtC = QueryExecuteObject.dataTable(sql);
         bool ccwsd_display_only_in_login = false;
@@ -1009,50 +1009,50 @@ public static class WebCommon
             string Placeslval = dtC.Rows[0]["ccwsd_display_place"].ToString();
             string crmcustcode = dtC.Rows[0]["ccwsd_crm_cust_code"].ToString();
 
-            x.lblCmpyNameCenter = CompanyName.Trim();
-            x.lblCmpyName = CompanyName.Equals("") ? CompanyName : CompanyName.Trim() + (isLoginPage ? " <b><font color='yellow'>(" + crmcustcode + ")</font></b>" : "");
-            x.lblStreet = Street;
-            x.labPhonenumber = phoneNo.Trim().Equals(".") ? "" : phoneNo;
-            x.labPhonenumber += (x.labPhonenumber.Trim().Length > 0 ? " , " : "") + (contactNo.Trim().Equals(".") ? "" : contactNo);
-            x.lblPincode = (City.Trim().Equals(".") ? "" : City.Trim());
-            x.lblPincode += (Placeslval.Trim().Equals(".") ? "" : (x.lblPincode.Trim().Length > 0 ? "," : "") + Placeslval.Trim());
-            x.lblPincode += (Pincode.Trim().Equals(".") ? "" : (x.lblPincode.Trim().Length > 0 ? "," : "") + Pincode.Trim());
+            companyInfo.lblCmpyNameCenter = CompanyName.Trim();
+            companyInfo.lblCmpyName = CompanyName.Equals("") ? CompanyName : CompanyName.Trim() + (isLoginPage ? " <b><font color='yellow'>(" + crmcustcode + ")</font></b>" : "");
+            companyInfo.lblStreet = Street;
+            companyInfo.labPhonenumber = phoneNo.Trim().Equals(".") ? "" : phoneNo;
+            companyInfo.labPhonenumber += (companyInfo.labPhonenumber.Trim().Length > 0 ? " , " : "") + (contactNo.Trim().Equals(".") ? "" : contactNo);
+            companyInfo.lblPincode = (City.Trim().Equals(".") ? "" : City.Trim());
+            companyInfo.lblPincode += (Placeslval.Trim().Equals(".") ? "" : (companyInfo.lblPincode.Trim().Length > 0 ? "," : "") + Placeslval.Trim());
+            companyInfo.lblPincode += (Pincode.Trim().Equals(".") ? "" : (companyInfo.lblPincode.Trim().Length > 0 ? "," : "") + Pincode.Trim());
 
-            x.lblCmpyName_Visible = (CompanyName.Trim().Equals(".") ? false : true);
-            x.lblStreet_Visible = (Street.Trim().Equals(".") ? false : true);
+            companyInfo.lblCmpyName_Visible = !CompanyName.Trim().Equals(".");
+            companyInfo.lblStreet_Visible = !Street.Trim().Equals(".");
 
-            x.labPhonenumber_Visible = !(contactNo.Trim().Equals(".") && phoneNo.Trim().Equals(".")); 
-            x.lblPincode_Visible = !(City.Trim().Equals(".") && Placeslval.Trim().Equals(".") && Pincode.Trim().Equals("."));
+            companyInfo.labPhonenumber_Visible = !(contactNo.Trim().Equals(".") && phoneNo.Trim().Equals(".")); 
+            companyInfo.lblPincode_Visible = !(City.Trim().Equals(".") && Placeslval.Trim().Equals(".") && Pincode.Trim().Equals("."));
         }
 
         if (dtC.Rows.Count.Equals(0) || (ccwsd_display_only_in_login && !isLoginPage))
         {
-            dbDataContext MyShop = new dbDataContext();
-            string defaultCompany = MyShop.configurations.Where(a => a.Conf_name.Equals("WOdefaultCompany")).Select(a => a.conf_value).FirstOrDefault();
+            dbDataContext db = new dbDataContext();
+            string defaultCompany = db.configurations.Where(a => a.Conf_name.Equals("WOdefaultCompany")).Select(a => a.conf_value).FirstOrDefault();
             int cmpid = 0;
             int.TryParse(defaultCompany, out cmpid);
             cmpid = cmpid.Equals(0) ? 1 : cmpid;
-            company_master cmpmaster = MyShop.company_masters.Where(a => a.cmp_id == cmpid).FirstOrDefault();
+            company_master cmpmaster = db.company_masters.Where(a => a.cmp_id == cmpid).FirstOrDefault();
 
             OrderService _myService = new OrderService();
             long crmcustcode=_myService.GetCompanyDetails().Select(s=>s.CRMID).FirstOrDefault();
 
-            x.lblCmpyName = cmpmaster.cmp_name;
-            x.lblCmpyNameCenter = cmpmaster.cmp_name;
-            x.lblCmpyName = x.lblCmpyName.Equals("") ? x.lblCmpyName : x.lblCmpyName + " <b><font color='yellow'>(" + crmcustcode.ToString() + ")</font></b>";
-            x.lblStreet = cmpmaster.cmp_street;
-            x.labPhonenumber = cmpmaster.cmp_mobileno.Trim().Equals(".") ? "" : cmpmaster.cmp_mobileno;
-            x.labPhonenumber += (x.labPhonenumber.Trim().Length > 0 ? " , " : "") + cmpmaster.cmp_OfficePhone1.Trim();
-            x.lblPincode = cmpmaster.cmp_place;
-            x.lblPincode += (x.lblPincode.Trim().Length > 0 ? ", " : "") + cmpmaster.cmp_city;
-            x.lblPincode += (x.lblPincode.Trim().Length > 0 ? ", " : "") + cmpmaster.cmp_pincode;
+            companyInfo.lblCmpyName = cmpmaster.cmp_name;
+            companyInfo.lblCmpyNameCenter = cmpmaster.cmp_name;
+            companyInfo.lblCmpyName = companyInfo.lblCmpyName.Equals("") ? companyInfo.lblCmpyName : companyInfo.lblCmpyName + " <b><font color='yellow'>(" + crmcustcode + ")</font></b>";
+            companyInfo.lblStreet = cmpmaster.cmp_street;
+            companyInfo.labPhonenumber = cmpmaster.cmp_mobileno.Trim().Equals(".") ? "" : cmpmaster.cmp_mobileno;
+            companyInfo.labPhonenumber += (companyInfo.labPhonenumber.Trim().Length > 0 ? " , " : "") + cmpmaster.cmp_OfficePhone1.Trim();
+            companyInfo.lblPincode = cmpmaster.cmp_place;
+            companyInfo.lblPincode += (companyInfo.lblPincode.Trim().Length > 0 ? ", " : "") + cmpmaster.cmp_city;
+            companyInfo.lblPincode += (companyInfo.lblPincode.Trim().Length > 0 ? ", " : "") + cmpmaster.cmp_pincode;
 
-            x.lblCmpyName_Visible = true;
-            x.lblStreet_Visible = true;
-            x.labPhonenumber_Visible = true;
-            x.lblPincode_Visible = true;
+            companyInfo.lblCmpyName_Visible = true;
+            companyInfo.lblStreet_Visible = true;
+            companyInfo.labPhonenumber_Visible = true;
+            companyInfo.lblPincode_Visible = true;
         }
-        return x;
+        return companyInfo;
     }
 
     
@@ -1060,8 +1060,7 @@ public static class WebCommon
     public static List<DataTable> SplitDataTableTomultiple(DataTable originalTable, int batchSize)
     {
         List<DataTable> tables = new List<DataTable>();
-        DataTable newtable = new DataTable();
-        newtable = originalTable.Clone();
+        DataTable newtable = originalTable.Clone();
         int counter = 0;
         int tablecounter = 1;
 
@@ -1075,7 +1074,6 @@ public static class WebCommon
         {
             for (int i = 0; i < originalTable.Rows.Count; i++)
             {
-                newtable.NewRow();
                 newtable.ImportRow(originalTable.Rows[i]);
 
                 if (i + 1 == originalTable.Rows.Count)
