@@ -378,7 +378,7 @@ public class OrderService : IOrderService
             dtreceiptdetails.Columns.Add("unclearAmt", typeof(decimal));
             dtreceiptdetails.Columns.Add("BalanceAmt", typeof(decimal));
             int intrcode = 0;
-            int injusrid = 0;
+            int intusrid = 0;
             int intrtype = 0;
             string strchno = string.Empty;
             string strchdt = string.Empty;
@@ -400,7 +400,7 @@ public class OrderService : IOrderService
                     obj.billInfo = obj.billInfo == null ? string.Empty : obj.billInfo;
                     if (obj.billInfo.Trim().Length.Equals(0)) { throw new Exception("Request Bill Info is empty"); }
                     intrcode = obj.MRCustCode;
-                    injusrid = obj.UserId;
+                    intusrid = obj.UserId;
                     intrtype = obj.MRType;
                     strchno = obj.MRChqno;
                     strchdt = obj.MRChqDt;
@@ -410,12 +410,12 @@ public class OrderService : IOrderService
                     foreach (string strrow in billinfos)
                     {
                         List<string> billdetail = strrow.Split('~').ToList();
-                        billno = billdetail[0].ToString();
-                        billamount = Convert.ToDouble(billdetail[1].ToString());
-                        receiptamount = Convert.ToDouble(billdetail[2].ToString());
-                        rec_companyid = Convert.ToInt32(billdetail[3].ToString());
-                        rec_sequncenumber = Convert.ToInt64(billdetail[4].ToString());
-                        rec_billtype = billdetail[5].ToString();
+                        billno = billdetail[0];
+                        billamount = Convert.ToDouble(billdetail[1]);
+                        receiptamount = Convert.ToDouble(billdetail[2]);
+                        rec_companyid = Convert.ToInt32(billdetail[3]);
+                        rec_sequncenumber = Convert.ToInt64(billdetail[4]);
+                        rec_billtype = billdetail[5];
                         dtreceiptblockedbilldetails.Rows.Add(billno,billamount, receiptamount ,rec_companyid,rec_sequncenumber, rec_billtype, false);
                     }
                     
@@ -459,7 +459,7 @@ public class OrderService : IOrderService
                     transactionHeaderData.CompanyCode = rec_companyid;
                     transactionHeaderData.BillDate = DateTime.Now.ToString("dd/MM/yyyy").Replace("-", "/");
                     transactionHeaderData.Code = intrcode;
-                    transactionHeaderData.ModifyUserid = injusrid;
+                    transactionHeaderData.ModifyUserid = intusrid;
                     transactionHeaderData.CashAmount = totaladjustamt.ToString();
                     transactionHeaderData.PurBilltypeCode = intrtype;
                     transactionHeaderData.TranRemarks = rec_seqnodetailsorderref;
@@ -474,7 +474,7 @@ public class OrderService : IOrderService
                         }
                         if ( chequearray.Length.Equals(3))
                         {
-                            transactionHeaderData.ChequeDate = chequearray[0] + "/" + chequearray[1] + "/" + (chequearray[2].ToString().Length.Equals(4) ? chequearray[2] : ("20"+chequearray[2]));
+                            transactionHeaderData.ChequeDate = chequearray[0] + "/" + chequearray[1] + "/" + (chequearray[2].Length.Equals(4) ? chequearray[2] : ("20"+chequearray[2]));
                         }
                         transactionHeaderData.BankName = strbank;
                     }
@@ -578,23 +578,23 @@ public class OrderService : IOrderService
                 dtordercols.Rows.Add(dr);
                 dtordercols.AcceptChanges();
             }
-            DataTable dirstinctorder = dtordercols.AsEnumerable().GroupBy(r => new { UniqueOrderNo = r["UniqueOrderNo"] })
+            DataTable distinctorder = dtordercols.AsEnumerable().GroupBy(r => new { UniqueOrderNo = r["UniqueOrderNo"] })
                       .Select(g => g.OrderBy(r => r["UniqueOrderNo"]).First()).CopyToDataTable();
             GlobalSetting();
-            foreach (DataRow dr in dirstinctorder.Rows)
+            foreach (DataRow dr in distinctorder.Rows)
             {
                 string uniqueno = dr["UniqueOrderNo"].ToString();
                 object objsalesorderno = QueryExecuteObject.ExecuteScalar("select soh_weborderno from SalesOrder_header with(nolock) where soh_visittype='VD' and soh_weborderno='" + SqlText(uniqueno) + "'");
                 objsalesorderno = objsalesorderno == null ? "" : objsalesorderno;
                 if (objsalesorderno.ToString().Equals(""))
                 {
-                    DataRow[] dtrGrop = dtordercols.Select("UniqueOrderNo='" + SqlText(uniqueno) + "'");
+                    DataRow[] dtrGroup = dtordercols.Select("UniqueOrderNo='" + SqlText(uniqueno) + "'");
                     SaveData _saveData = new SaveData(1);
                     TransactionHeaderData transactionHeaderData = new TransactionHeaderData();
                     ObservableCollection<TransactionData> TranGridCollection = new ObservableCollection<TransactionData>();
                     int s_no = 0;
                     long UniqueOrderNo = 0;
-                    foreach (DataRow dtrow in dtrGrop)
+                    foreach (DataRow dtrow in dtrGroup)
                     {
                         s_no = s_no + 1;
                         UniqueOrderNo = Convert.ToInt64(dtrow["BillNo"].ToString());
@@ -621,7 +621,7 @@ public class OrderService : IOrderService
                         tranGridData.ProductCode = ProductCode;
                         tranGridData.Qty = dtrow["OrderCount"].ToString();
                         tranGridData.Free = "0";
-                        tranGridData.PRate = Convert.ToDecimal(0);
+                        tranGridData.PRate = 0;
                         tranGridData.Rate = Convert.ToDecimal(dtrow["ProductSaleRate"].ToString());
                         tranGridData.SRate = Convert.ToDecimal(dtrow["ProductSaleRate"].ToString());
                         tranGridData.MRPRate = Convert.ToDecimal(dtrow["ProductMRP"].ToString());
@@ -796,7 +796,7 @@ public class OrderService : IOrderService
                 CustomerTransactionHistory.ctth_trandate = dr["ctth_trandate"].ToString();
                 CustomerTransactionHistory.ctth_tranamount = Convert.ToDouble(dr["ctth_tranamount"].ToString());
                 CustomerTransactionHistory.ctth_refdate = dr["ctth_refdate"] == null ? "" : dr["ctth_refdate"].ToString();
-                CustomerTransactionHistory.ctth_refnumber = dr["ctth_refnumber"] == null ? "" : dr["ctth_refnumber"].ToString(); ;
+                CustomerTransactionHistory.ctth_refnumber = dr["ctth_refnumber"] == null ? "" : dr["ctth_refnumber"].ToString();
                 CustomerTransactionHistory.ctth_remarks = dr["ctth_remarks"].ToString();
                 CustomerTransactionHistory.ctth_companyid = Convert.ToInt32(dr["ctth_companyid"].ToString());
                 CustomerTransactionHistory.ctth_timestamp = Convert.ToInt64(dr["ctth_timestamp"].ToString());
@@ -952,8 +952,7 @@ public class OrderService : IOrderService
             if (usertype.Trim().ToLower().Equals("r"))
             {
                 object repmapcustonly = QueryExecuteObject.ExecuteScalar("select rep_mapcustonly from rep_master with(nolock) where rep_code=" + SqlNumber(code));
-                repmapcustonly = repmapcustonly != null && ((bool)repmapcustonly) ? true : false;
-                usertype = ((bool)repmapcustonly) ? "RCM" : "R";
+                usertype = repmapcustonly != null && (bool)repmapcustonly ? "RCM" : "R";
             }
             fromdate = fromdate.Replace("\\", "");
             todate = todate.Replace("\\", "");
@@ -993,8 +992,8 @@ public class OrderService : IOrderService
         {
             GlobalSetting();
             OrderItem orderItems = new OrderItem();
-            DataSet s = orderItems.getList(soh_seqno+";"+ soh_tranyear+";"+ soh_companyid, WebConfigINI.DatabaseConnetion(WebConfigINI.SectionName.WebOrderConnection));
-            DataTable dt = s.Tables[0];
+            DataSet ds = orderItems.getList(soh_seqno+";"+ soh_tranyear+";"+ soh_companyid, WebConfigINI.DatabaseConnetion(WebConfigINI.SectionName.WebOrderConnection));
+            DataTable dt = ds.Tables[0];
             foreach (DataRow dr in dt.Rows)
             {
                 OrderItemList OrderDet = new OrderItemList();
@@ -1260,7 +1259,6 @@ public class OrderService : IOrderService
         DataRow[] upidr = upids.Select("upiurl<>''");
         foreach (DataRow dr in upidr)
         {
-            Convert.ToInt32(dr["cmp_id"].ToString());
             string cmpname = dr["cmp_name"].ToString();
             string upiqr = dr["upiurl"].ToString();
             #region  
