@@ -20,7 +20,7 @@ public partial class Stockorder : System.Web.UI.Page
 
             if (Cookie != null && Cookie.Value != "" && !string.IsNullOrEmpty(Cookie.Value) && Cookie.Value != "null")
             {
-                string[] CookieArray = Cookie.Value.ToString().Split('~');
+                string[] CookieArray = Cookie.Value.Split('~');
                 Session["UserID"] = CookieArray[0];
                 Session["uType"] = CookieArray[1];
                 Session["isactive"] = CookieArray[2];
@@ -123,8 +123,8 @@ public partial class Stockorder : System.Web.UI.Page
             gvstockorder.DataBind();
 
             //To show Alternatename in the Lov header
-            string ALternatename = WebCommon.WOCLovSearchAlternateCodeProductName_18.ToString();
-            if (ALternatename.Equals("1"))
+            string alternateName = WebCommon.WOCLovSearchAlternateCodeProductName_18.ToString();
+            if (alternateName.Equals("1"))
             {
                 gvstockorder.Columns[5].HeaderStyle.CssClass = "display:block";
                 gvstockorder.Columns[5].ItemStyle.CssClass = "display:block";
@@ -170,7 +170,6 @@ public partial class Stockorder : System.Web.UI.Page
                 lblTotalQty.Text = "N/A";
                 lblPlace.Text = dtCustDetail.Rows[0]["Cus_Place"].ToString();
                 lblPincode.Text = dtCustDetail.Rows[0]["Cus_Pin"].ToString();
-                WebCommon.WOCustomerwiseOrderLimitValue = new decimal(0);
                 WebCommon.WOCustomerwiseOrderLimitValue = decimal.Parse(dtCustDetail.Rows[0]["cus_minorderamount"].ToString());
                 DataTable dtRegMas = QueryExecuteObject.dataTable("select rm_customerid from registration_master");
                 hfcustomercode.Value = dtRegMas.Rows[0]["rm_customerid"].ToString(); 
@@ -265,10 +264,10 @@ public partial class Stockorder : System.Web.UI.Page
     {
         try
         {
-            string hfSaveCheck0 = hfsavecheck.Value;
+            string saveCheck = hfsavecheck.Value;
             if (hfWODonotAllowOrderQtyGreaterThanTotalStock.Value.Equals("1"))
             {
-                string intValue = (hfSaveCheck0 == "" ? "0" : hfSaveCheck0);
+                string intValue = (saveCheck == "" ? "0" : saveCheck);
                 if (int.Parse(intValue) > 0)
                 {
                     ScriptManager.RegisterStartupScript(this, this.GetType(), "close", "focus();", false);
@@ -283,8 +282,7 @@ public partial class Stockorder : System.Web.UI.Page
 
             WebPlaceOrder PlaceOrder = new WebPlaceOrder();
             HttpCookie custoInfoCookie = new HttpCookie(cookiesNameSetting.custoInfoCookieName);
-            HttpCookie presCookie = new HttpCookie(cookiesNameSetting.cookieName);
-            presCookie = Request.Cookies[cookiesNameSetting.cookieName];
+            HttpCookie presCookie = Request.Cookies[cookiesNameSetting.cookieName];
             //to save the cart items using xml element's
             DataTable productDT = new WebPlaceOrder().getProductListFromCookies(Session["uType"], Session["UserID"], Session["customercompanyid"], ref presCookie, ref custoInfoCookie);
             Response.Cookies.Add(custoInfoCookie);
@@ -312,7 +310,7 @@ public partial class Stockorder : System.Web.UI.Page
             }
             else
             {
-                ShowMessage(PlaceOrder.GeneralException.Message.ToString());
+                ShowMessage(PlaceOrder.GeneralException.Message);
             }
             btnsave.Enabled = true;
         }
@@ -368,7 +366,7 @@ public partial class Stockorder : System.Web.UI.Page
                 else if (placedOrderStatusDetails[2].ToLower().Equals("failed"))
                 {
                     stockorderpageCommonVariable.orderSeqNo = 0;
-                    long.TryParse(placedOrderStatusDetails[0].ToString(), out stockorderpageCommonVariable.orderSeqNo);
+                    long.TryParse(placedOrderStatusDetails[0], out stockorderpageCommonVariable.orderSeqNo);
                     if (placedOrderStatusDetails[3].Trim().Equals("") && stockorderpageCommonVariable.orderSeqNo > 0)
                     {
                         saveMessage = "Unsaved order items loaded. Temp Order Number is " + stockorderpageCommonVariable.orderSeqNo;
@@ -436,7 +434,7 @@ public partial class Stockorder : System.Web.UI.Page
     }
     public void SaveMessageInfo(string msg, bool status)
     {
-            lblsaveinfomessage.Text = msg.ToString();
+            lblsaveinfomessage.Text = msg;
             if (status)
             {
                 lblsaveinfomessage.ForeColor = System.Drawing.Color.Green;
@@ -481,8 +479,8 @@ public partial class Stockorder : System.Web.UI.Page
             HttpCookie CustomerPresCookie = null;
             object dt = Session[sessiontable];
             object typ = Session["uType"];
-            object compid = Session["UserID"];
-		new WebPlaceOrder().CookiesSave(ref dt, ref myCookie, ref CustomerPresCookie, ref compid, ref typ, Session["uType"].ToString().ToLower().Equals("c") ? Session["UserId"].ToString() : hfcustid.Value, txtcustomername.Text, addcart, "WO");
+            object userid = Session["UserID"];
+		new WebPlaceOrder().CookiesSave(ref dt, ref myCookie, ref CustomerPresCookie, ref userid, ref typ, Session["uType"].ToString().ToLower().Equals("c") ? Session["UserId"].ToString() : hfcustid.Value, txtcustomername.Text, addcart, "WO");
             Response.Cookies.Add(myCookie);
             Response.Cookies.Add(CustomerPresCookie);
         }
@@ -497,8 +495,7 @@ public partial class Stockorder : System.Web.UI.Page
         try
         {
             HttpCookie custoInfoCookie = new HttpCookie(cookiesNameSetting.custoInfoCookieName);
-            HttpCookie presCookie = new HttpCookie(cookiesNameSetting.cookieName);
-            presCookie = Request.Cookies[cookiesNameSetting.cookieName];
+            HttpCookie presCookie = Request.Cookies[cookiesNameSetting.cookieName];
             orderitems = new WebPlaceOrder().getProductListFromCookies(Session["uType"], Session["UserID"], Session["customercompanyid"], ref presCookie, ref custoInfoCookie);
             Response.Cookies.Add(custoInfoCookie);
         }
@@ -530,8 +527,7 @@ public partial class Stockorder : System.Web.UI.Page
         try
         {
             HttpCookie custoinfocookie = new HttpCookie(cookiesNameSetting.custoInfoCookieName);
-            HttpCookie presCookie = new HttpCookie(cookiesNameSetting.cookieName);
-            presCookie = Request.Cookies[cookiesNameSetting.cookieName];
+            HttpCookie presCookie = Request.Cookies[cookiesNameSetting.cookieName];
             DataTable dt = new WebPlaceOrder().getProductListFromCookies(Session["uType"], Session["UserID"], Session["customercompanyid"], ref presCookie, ref custoinfocookie);
             Response.Cookies.Add(custoinfocookie);
             if (dt.Rows.Count > 0)
@@ -575,13 +571,12 @@ public partial class Stockorder : System.Web.UI.Page
         try
         {
             HttpCookie custoInfoCookie = new HttpCookie(cookiesNameSetting.custoInfoCookieName);
-            HttpCookie presCookie = new HttpCookie(cookiesNameSetting.cookieName);
-            presCookie = Request.Cookies[cookiesNameSetting.cookieName];
+            HttpCookie presCookie = Request.Cookies[cookiesNameSetting.cookieName];
             DataTable orderitems = new WebPlaceOrder().getProductListFromCookies(Session["uType"], Session["UserID"], Session["customercompanyid"], ref presCookie, ref custoInfoCookie);
             object dt = orderitems;
             object utype = Session["uType"];
-            object CompId = Session["UserID"];
-            new WebPlaceOrder().CookiesSave(ref dt, ref presCookie, ref custoInfoCookie, ref CompId, ref utype, Session["uType"].ToString().ToLower().Equals("c") ? Session["UserId"].ToString() : hfcustid.Value, txtcustomername.Text, false, "WO");
+            object userid = Session["UserID"];
+            new WebPlaceOrder().CookiesSave(ref dt, ref presCookie, ref custoInfoCookie, ref userid, ref utype, Session["uType"].ToString().ToLower().Equals("c") ? Session["UserId"].ToString() : hfcustid.Value, txtcustomername.Text, false, "WO");
             Response.Cookies.Add(presCookie);
             Response.Cookies.Add(custoInfoCookie);
             btncart.Style.Add("display", "inline-block");
@@ -590,7 +585,7 @@ public partial class Stockorder : System.Web.UI.Page
             btnview.Style.Add("display", "inline-block");
             lbltotalitems.Text = orderitems.Rows.Count.ToString();
             lblquantity.Text = orderitems.Compute("sum(Quantity)", "").ToString();
-            lblamount.Text = Convert.ToDecimal((orderitems.Compute("Sum(Total)", ""))).ToString();
+            lblamount.Text = Convert.ToDecimal(orderitems.Compute("Sum(Total)", "")).ToString();
         }
         catch (Exception ex)
         {
@@ -618,16 +613,16 @@ public partial class Stockorder : System.Web.UI.Page
             Visiblestyle("colhidden");
         }
 
-        string query11 = "Select wuc_value from Wo_user_Configuration where Wuc_id in(17)";
-        DataTable dt1 = QueryExecuteObject.dataTable(query11);
+        string stockColumnQuery = "Select wuc_value from Wo_user_Configuration where Wuc_id in(17)";
+        DataTable stockColumnTable = QueryExecuteObject.dataTable(stockColumnQuery);
 
-        if (dt1.Rows.Count > 0)
+        if (stockColumnTable.Rows.Count > 0)
         {
-            if (dt1.Rows[0][0].ToString().Equals("1"))
+            if (stockColumnTable.Rows[0][0].ToString().Equals("1"))
             {
                 Visiblestyle("display:block;");
             }
-            else if (dt1.Rows[0][0].ToString().Equals("0") && hfWODonotAllowOrderQtyGreaterThanTotalStock.Value.Equals("1"))
+            else if (stockColumnTable.Rows[0][0].ToString().Equals("0") && hfWODonotAllowOrderQtyGreaterThanTotalStock.Value.Equals("1"))
             {
                 Visiblestyle("display:block;");
             }
