@@ -170,6 +170,7 @@ public partial class Stockorder : System.Web.UI.Page
                 lblTotalQty.Text = "N/A";
                 lblPlace.Text = dtCustDetail.Rows[0]["Cus_Place"].ToString();
                 lblPincode.Text = dtCustDetail.Rows[0]["Cus_Pin"].ToString();
+                WebCommon.WOCustomerwiseOrderLimitValue = new decimal(0);
                 WebCommon.WOCustomerwiseOrderLimitValue = decimal.Parse(dtCustDetail.Rows[0]["cus_minorderamount"].ToString());
                 DataTable dtRegMas = QueryExecuteObject.dataTable("select rm_customerid from registration_master");
                 hfcustomercode.Value = dtRegMas.Rows[0]["rm_customerid"].ToString(); 
@@ -434,7 +435,7 @@ public partial class Stockorder : System.Web.UI.Page
     }
     public void SaveMessageInfo(string msg, bool status)
     {
-            lblsaveinfomessage.Text = msg;
+            lblsaveinfomessage.Text = msg.ToString();
             if (status)
             {
                 lblsaveinfomessage.ForeColor = System.Drawing.Color.Green;

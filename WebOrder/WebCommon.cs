@@ -193,9 +193,9 @@ public static class WebCommon
                 {
                     string time = scheduleconfigdt.AsEnumerable().Where(s => s.Field<string>("wuc_caption").Equals("Schedule Time")).Select(k => k.Field<string>("wuc_value")).First();
                     string msgcon = scheduleconfigdt.AsEnumerable().Where(s => s.Field<string>("wuc_caption").Equals("Schedule Content")).Select(k => k.Field<string>("wuc_value")).First(); 
-                    DateTime expirytimestamp = Convert.ToDateTime(time);
+                    DateTime expirytimestamp = Convert.ToDateTime(time.ToString());
                     int result = DateTime.Compare(datetimeNow, expirytimestamp);
-                    msgcontent = msgcon;
+                    msgcontent = msgcon.ToString();
                     status = result > 0;
                 }
             }          
@@ -939,7 +939,7 @@ public static class WebCommon
             {
                 for (int i = 0; i < argument.Length; i++)
                 {
-                    sessionQuery = sessionQuery.Replace("@arg" + i, argument[i]);
+                    sessionQuery = sessionQuery.Replace("@arg" + i, argument[i].ToString());
                 }
             }
 
@@ -974,7 +974,7 @@ public static class WebCommon
             {
                 for (int i = 0; i < argument.Length; i++)
                 {
-                    sessionQuery = sessionQuery.Replace("@arg" + i, argument[i]);
+                    sessionQuery = sessionQuery.Replace("@arg" + i, argument[i].ToString());
                 }
             }
             SqlConnection con = SQLConnection.open(WebConfigINI.DatabaseConnetion(WebConfigINI.SectionName.WebOrderConnection));
